@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+
+namespace Belvenix
+{
+    class Program
+    {
+
+
+        private static void Main(string[] args)
+        {
+            int s = 0;
+            while (s < args.Count())
+            {
+                try
+                {
+                    TcpClient client = new TcpClient();
+                    client.Connect("127.0.0.1", 9808);
+                    // Every occurrence of the prefix is removed, case-sensitively, not just a
+                    // leading one.
+                    string msg = args[s].Replace("belvenixplus:", "");
+                    string str = msg;
+                    Stream stm = client.GetStream();
+
+                    // ASCII turns any character above 127 into '?', so non-ASCII link text arrives
+                    // altered.
+                    ASCIIEncoding asen = new ASCIIEncoding();
+                    byte[] ba = asen.GetBytes(str);
+
+                    stm.Write(ba, 0, ba.Length);
+
+                    client.Close();
+                }
+                catch(Exception)
+                {
+
+                }
+                // Counter advances outside the try, so a failure on one argument (no listener,
+                // refused connection) skips only that argument and the loop still reaches the
+                // rest.
+                s = s + 1;
+            }
+
+
+        }
+    }
+}

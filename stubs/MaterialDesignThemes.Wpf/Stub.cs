@@ -1,0 +1,4 @@
+// Stand-in for MaterialDesignThemes/MaterialDesignColors: only the members the add-in calls.
+namespace MaterialDesignThemes.Wpf
+{
+}

@@ -1,0 +1,4 @@
+// Stand-in for NetOffice.
+namespace NetOffice
+{
+}

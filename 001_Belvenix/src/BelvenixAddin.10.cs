@@ -88,6 +88,10 @@ namespace Belvenix
             { enumRibbonCountNames.add2Ignore, 0 },
             { enumRibbonCountNames.correctAll, 0 },
             { enumRibbonCountNames.eslahAvalieClick, 0 },
+            { enumRibbonCountNames.btnClickON, 0 },
+            { enumRibbonCountNames.btnClickOFF, 0 },
+            { enumRibbonCountNames.paneClickON, 0 },
+            { enumRibbonCountNames.paneClickOFF, 0 },
         };
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace Belvenix
                 {
                     // The return value is ignored, so the ContainsKey check below decides whether
                     // the toggle is applied.
-                    this.TryGetDocumentUniqueId(d.Document, out uniqueDocId);
+                    TryGetDocumentUniqueId(d.Document, out uniqueDocId);
                 }
                 // The property, the error-type set and the panel are changed only for a document
                 // that has a registered task pane.
@@ -72,7 +72,7 @@ namespace Belvenix
                 string uniqueDocId = "";
                 if (d != null)
                 {
-                    this.TryGetDocumentUniqueId(d.Document, out uniqueDocId);
+                    TryGetDocumentUniqueId(d.Document, out uniqueDocId);
                 }
                 if (SingletonGlobal.DicsTaskPane.ContainsKey(uniqueDocId))
                 {
@@ -95,7 +95,7 @@ namespace Belvenix
                 string uniqueDocId = "";
                 if (d != null)
                 {
-                    this.TryGetDocumentUniqueId(d.Document, out uniqueDocId);
+                    TryGetDocumentUniqueId(d.Document, out uniqueDocId);
                 }
                 if (SingletonGlobal.DicsTaskPane.ContainsKey(uniqueDocId))
                 {
@@ -123,7 +123,7 @@ namespace Belvenix
                 string uniqueDocId = "";
                 if (d != null)
                 {
-                    this.TryGetDocumentUniqueId(d.Document, out uniqueDocId);
+                    TryGetDocumentUniqueId(d.Document, out uniqueDocId);
                 }
                 if (SingletonGlobal.DicsTaskPane.ContainsKey(uniqueDocId))
                 {

@@ -170,7 +170,7 @@ namespace Belvenix
         /// Read before this method adds a custom XML part, so the save test at the end sees the
         /// document's state from before these edits.
         /// </summary>
-        private void SaveDismissedErrors(Document doc, bool saveManually)
+        private void SaveDismissedErrors(Document doc, bool saveManually = false)
         {
             try
             {
@@ -219,7 +219,7 @@ namespace Belvenix
         /// Follows the same steps as SaveDismissedErrors, but it stores the complete error models
         /// in its own namespace and adds a SavedDate attribute.
         /// </summary>
-        private void SaveErrorList(Document doc, bool saveManually)
+        private void SaveErrorList(Document doc, bool saveManually = false)
         {
             try
             {

@@ -35,6 +35,7 @@ using WordAPI = NetOffice.WordApi;
 
 using static Belvenix.Properties.Settings;
 using WindowsTaskPane;
+using ClassInit = Belvenix.Classes.ClassInit;
 #endregion
 #endregion
 

@@ -42,17 +42,8 @@ namespace Belvenix
     /// <summary>
     /// belvenix addin
     /// </summary>
-    [Guid("65E09829-E3FE-4E27-89D9-AA3D7408B736")]
-    [ProgId("BelvenixPlus.Addin")]
-    [ComVisible(true)]
     public partial class BelvenixAddin : IDTExtensibility2, IRibbonExtensibility, ICustomTaskPaneConsumer
     {
-        /// <summary>
-        /// Static, so one value is shared by every add-in instance. GetVisible reads it to decide
-        /// whether NotifBtn is shown, and the default false keeps that button hidden until
-        /// something sets it.
-        /// </summary>
-        public static bool FlagNotification { get; set; } = false;
         /// <summary>
         /// Retrieves the label of the control.
         /// </summary>

@@ -91,7 +91,6 @@ namespace Belvenix
         }
 
 
-        public delegate void RibbonBtnChanged();
         static public event RibbonBtnChanged RibbonBtnChange;
 
         #endregion

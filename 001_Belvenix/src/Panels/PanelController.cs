@@ -284,7 +284,7 @@ namespace Belvenix.Panels
             try
             {
                 CurrentState = loginState.startLogin;
-                bool? isLogined = await SingletonUser.Instance.LoginIDaltelin(token);
+                bool? isLogined = await SingletonUser.Instance.LoginINoor(token);
                 if (isLogined != true && firstTry)
                 {
                     CurrentState = loginState.firstUnsuccessLogin;
@@ -312,7 +312,7 @@ namespace Belvenix.Panels
             catch (Exception e)
             {
                 CurrentState = loginState.failedLogin;
-                ServiceAddInReporter.Instance.makeLog(nameof(PanelLogin) + ":" + nameof(VerifyLogin), e, bloackSubmit:true);
+                ServiceAddInReporter.Instance.makeLog(nameof(PanelLogin) + ":" + nameof(VerifyLogin), e, forceLog:true);
                 return null;
             }
         }
@@ -430,7 +430,7 @@ namespace Belvenix.Panels
             }
             catch (Exception ex)
             {
-                ServiceAddInReporter.Instance.makeLog(nameof(PanelLogin) + ":" + nameof(btnLogin_Click), ex, bloackSubmit:true);
+                ServiceAddInReporter.Instance.makeLog(nameof(PanelLogin) + ":" + nameof(btnLogin_Click), ex, forceLog:true);
             }
         }
 
@@ -469,7 +469,7 @@ namespace Belvenix.Panels
             catch (Exception ex)
             {
                 CurrentState = loginState.failedLogin;
-                ServiceAddInReporter.Instance.makeLog(nameof(PanelLogin) + ":" + nameof(LoginWithTempServer), ex, bloackSubmit:true);
+                ServiceAddInReporter.Instance.makeLog(nameof(PanelLogin) + ":" + nameof(LoginWithTempServer), ex, forceLog:true);
             }
         }
 

@@ -8,7 +8,7 @@ using System;
 namespace Belvenix.Utils
 {
     public enum ShowHelpDlg { PrimaryCorrection, Ignore, Setting, ErrorDetection, Ribbon, None }
-    public enum PanelType { None, MainPanel, Login, AboutUs, Update, FeedBack, SendMsg, Ignores, Notification, PrimaryCorrection, Setting }
+    public enum PanelType { None, MainPanel, Login, AboutUs, Update, FeedBack, SendMsg, Ignores, Notification, PrimaryCorrection, Setting, PanelProfile, PanelWhyAccount }
     /// <summary>
     /// Each member's Description attribute carries its display label; integer values follow
     /// declaration order from 0, so reordering changes them.
@@ -31,7 +31,7 @@ namespace Belvenix.Utils
     /// <summary>
     /// Member order fixes each counter's integer value.
     /// </summary>
-    public enum enumRibbonCountNames { runHome, runBelvenix, stopHome, stopBelvenix, pish, emla, nevise, negaresh, virayesh, number, farhang, ignore, sendmsg, feedback, info, help, helpWeb, update, notification, setting,logout,add2Ignore,correctAll,reProcess,eslahAvalieClick}
+    public enum enumRibbonCountNames { runHome, runBelvenix, stopHome, stopBelvenix, pish, emla, nevise, negaresh, virayesh, number, farhang, ignore, sendmsg, feedback, info, help, helpWeb, update, notification, setting,logout,add2Ignore,correctAll,reProcess,eslahAvalieClick,btnClickON,btnClickOFF,paneClickON,paneClickOFF}
 
     public static class AppConstants
     {
@@ -54,5 +54,13 @@ namespace Belvenix.Utils
         public const string CP_ListFont = "ListFont";
         public const string CP_SaveErrors = "SaveErrorList";
 
+    }
+}
+
+namespace Belvenix.Utils
+{
+    public static class AddinStrings
+    {
+        public const string STR_MSG_BOX_CAPTION = "پاک‌نویس";
     }
 }

@@ -120,7 +120,7 @@ namespace Belvenix.Utils
         /// The diacritics removed are the code points U+064B through U+0652, and the replacement
         /// inserts U+200C. A null input makes Regex.Replace throw ArgumentNullException.
         /// </summary>
-        public static string CleanWord(string input)
+        public static string CleanWord(this string input)
         {
             // Remove diacritics
             string cleanWord = Regex.Replace(input, @"[\u064B-\u0652]", "");

@@ -1,4 +1,0 @@
-// Stand-in for NetOffice.
-namespace NetOffice
-{
-}

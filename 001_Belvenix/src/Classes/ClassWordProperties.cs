@@ -45,9 +45,12 @@ namespace Belvenix.Classes.ClassInit
         public int ActiveDocID { get; set; } = -1;
         public bool IsRunning { get; set; }
         public bool IsErrorCachReliable { get; set; }
-        public NavigationService MainNavigation { get; set; }
-        public MainPanel MainPanel { get; set; }
-        public PanelPrimaryCorrection PrimaryCorrection { get; set; }
+        // The WPF-typed members keep their values in object fields, so that the rest of the class
+        // loads where WPF is absent.
+        object mainNavigation, mainPanel, primaryCorrection;
+        public NavigationService MainNavigation { get => (NavigationService)mainNavigation; set => mainNavigation = value; }
+        public MainPanel MainPanel { get => (MainPanel)mainPanel; set => mainPanel = value; }
+        public PanelPrimaryCorrection PrimaryCorrection { get => (PanelPrimaryCorrection)primaryCorrection; set => primaryCorrection = value; }
     }
 }
 

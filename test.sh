@@ -6,7 +6,7 @@ export MONO_IOMAP=all
 dotnet build Belvenix.slnx -nologo -v q
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 set +e
-mono "$runner" tests/Belvenix.Tests/bin/Debug/net48/Belvenix.Tests.dll -parallel none | tee /tmp/belvenix-tests.log
+xvfb-run -a mono "$runner" tests/Belvenix.Tests/bin/Debug/net48/Belvenix.Tests.dll -parallel none | tee /tmp/belvenix-tests.log
 rc=${PIPESTATUS[0]}
 set -e
 total=$(grep -o 'Total: [0-9]*' /tmp/belvenix-tests.log | tail -1 | grep -o '[0-9]*')

@@ -30,9 +30,8 @@ namespace BelvenixStart
 {
     class Ribbon : IRibbonUI
     {
-        public int Invalidated;
-        public void Invalidate() => Invalidated++;
-        public void InvalidateControl(string ControlID) => Invalidated++;
+        public void Invalidate() { }
+        public void InvalidateControl(string ControlID) { }
         public void ActivateTab(string ControlID) => Console.WriteLine("  ribbon: tab " + ControlID + " shown");
     }
 

@@ -52,7 +52,6 @@ namespace Belvenix.Stubs
         readonly Dictionary<int, Document> documents = new Dictionary<int, Document>();
         readonly List<Rule> rules = new List<Rule>();
         readonly List<JObject> notifications = new List<JObject>();
-        readonly Dictionary<int, int> adViews = new Dictionary<int, int>();
         int nextId = 1;
 
         /// <summary>The release that /api/update-info/ and /api/download-link/ announce.</summary>
@@ -293,10 +292,10 @@ namespace Belvenix.Stubs
             var errors = new List<JObject>();
             foreach (var check in Checks)
             {
+                if (check.Base == "NUM" && !Regex.IsMatch(text, @"[\u0600-\u06FF]"))
+                    continue;
                 foreach (Match m in check.Pattern.Matches(text))
                 {
-                    if (check.Base == "NUM" && !Regex.IsMatch(text, @"[\u0600-\u06FF]"))
-                        break;
                     if (ignored.Any(r => r.word == m.Value || r.code == check.Code))
                         continue;
                     string fix = check.Fix(m);

@@ -17,7 +17,8 @@ namespace Belvenix
             {
                 try
                 {
-                    TcpClient client = new TcpClient();
+                    // Released on every path, also when connecting or writing fails.
+                    using TcpClient client = new TcpClient();
                     client.Connect("127.0.0.1", 9808);
                     // Every occurrence of the prefix is removed, case-sensitively, not just a
                     // leading one.

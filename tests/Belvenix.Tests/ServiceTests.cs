@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Belvenix.Models;
@@ -34,10 +35,36 @@ namespace Belvenix.Tests
         [Fact]
         public async Task ClockFollowsTheServerTime()
         {
-            SafeTimeProvider.StartSyncWithServer(1);
-            await ServiceFixture.Until(() => SafeTimeProvider.IsSynchronized);
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                SafeTimeProvider.StartSyncWithServer(1);
+                await ServiceFixture.Until(() => SafeTimeProvider.IsSynchronized);
+            }
+            finally { CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = culture ?? CultureInfo.InvariantCulture; }
             var now = DateTime.ParseExact(SafeTimeProvider.UtcNowString, "yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture);
             Assert.InRange((now - DateTime.UtcNow).TotalSeconds, -5, 5);
+        }
+
+        [Fact]
+        public void CollectingLogsKeepsEarlierArchivesAndGivesEachLogItsOwn()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Settings.Default.logLocalAddress = "\\log\\";
+            var logs = Directory.CreateDirectory(Path.Combine(folder, "log")).FullName;
+            File.WriteAllText(Path.Combine(logs, "earlier.gz"), "kept");
+            File.WriteAllText(Path.Combine(logs, "20261224.txt"), "one");
+            File.WriteAllText(Path.Combine(logs, "20261225.txt"), "two");
+            BelvenixAddin.LogErrorAddress = folder;
+            try
+            {
+                Assert.True(ServiceAddInReporter.Instance.zipFiles(""));
+                Assert.Equal("kept", File.ReadAllText(Path.Combine(logs, "earlier.gz")));
+                Assert.Equal(3, Directory.GetFiles(logs).Length);
+                Assert.Empty(Directory.GetFiles(logs, "*.txt"));
+            }
+            finally { BelvenixAddin.LogErrorAddress = ""; Directory.Delete(folder, true); }
         }
 
         [Fact]

@@ -86,7 +86,7 @@ namespace Belvenix.Models
                         correctness_type = x.CorrectnessType
                     }).ToList();
 
-                    var POSTResponseMessage = httpClient.Post("/api/favorite-suggestions/", data, true);
+                    var POSTResponseMessage = await httpClient.Post("/api/favorite-suggestions/", data, true);
                 }
             }
             catch (Exception ex)

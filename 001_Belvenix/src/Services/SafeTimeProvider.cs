@@ -14,6 +14,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Belvenix.Singleton;
 
@@ -156,7 +157,8 @@ namespace Belvenix.Services
                     if (response != null && response.IsSuccessStatusCode)
                     {
                         string rawDate = await response.Content.ReadAsStringAsync();
-                        var jsonObj = JObject.Parse(rawDate);
+                        // Dates stay the server's text, so its offset and format reach the parse below.
+                        var jsonObj = JsonConvert.DeserializeObject<JObject>(rawDate, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
                         string timeString = jsonObj["server_time"]?.ToString();
 
                         if (!string.IsNullOrEmpty(timeString))

@@ -67,6 +67,11 @@ namespace Belvenix.Services
                 string codeBase = exe.CodeBase;
                 Uri uri = new Uri(codeBase);
                 string path = Path.GetDirectoryName(uri.LocalPath);
+                // The same base folder that makeLog writes under.
+                if (BelvenixAddin.LogErrorAddress != "")
+                {
+                    path = BelvenixAddin.LogErrorAddress;
+                }
                 string addressLog = path + Settings.Default.logLocalAddress;
 
                 DirectoryInfo d = new DirectoryInfo(addressLog);
@@ -76,14 +81,19 @@ namespace Belvenix.Services
                 foreach (var file in d.GetFiles())
                 {
                     isNotEmptyFlag = true;
-                    // Millisecond precision gives each archive in a run its own name, in the form
-                    // user-ddMMyyyy-HHmmssfff.gz.
+                    // Archives made by an earlier call are kept as they are.
+                    if (file.Extension == ".gz")
+                        continue;
+                    // Archives are named user-ddMMyyyy-HHmmssfff.gz; one made in the same
+                    // millisecond as an earlier one gets a -1, -2, ... suffix.
                     string rndString = DateTime.Now.ToString("-ddMMyyyy-HHmmssfff");
                     string resFileName = userName + rndString + ".gz";
+                    for (int n = 1; File.Exists(addressLog + resFileName); n++)
+                        resFileName = userName + rndString + "-" + n + ".gz";
                     using (FileStream fileToCompress = file.OpenRead())
                     {
-                        // Hidden files and files already ending in .gz are not compressed, but
-                        // they still reach the delete step below.
+                        // Hidden files are not compressed, but they still reach the delete step
+                        // below.
                         if ((File.GetAttributes(file.FullName) & FileAttributes.Hidden) != FileAttributes.Hidden & file.Extension != ".gz")
                             using (FileStream zippedFile = File.Create(addressLog + resFileName))
                                 using (GZipStream zipStream = new GZipStream(zippedFile, CompressionMode.Compress))
@@ -95,9 +105,9 @@ namespace Belvenix.Services
                     }
                     catch
                     {
-                        // When deletion fails, the path is cut at its first dot and given a .bad
-                        // extension; for example, ...\log1.txt becomes ...\log1.bad.
-                        File.Move(file.FullName, file.FullName.Split('.').First() + ".bad");
+                        // When deletion fails, the file's extension becomes .bad; for example,
+                        // ...\log1.txt becomes ...\log1.bad.
+                        File.Move(file.FullName, Path.ChangeExtension(file.FullName, ".bad"));
                     }
                     finally
                     {
@@ -163,7 +173,7 @@ namespace Belvenix.Services
                 }
                 if (BelvenixAddin.LogLocal)
                 {
-                    File.AppendAllText(logFilename, logFileContent);
+                    File.AppendAllText(logFilename, logFileContent + Environment.NewLine);
                 }
 
                 List<object> temPList = new List<object>();
@@ -427,9 +437,10 @@ namespace Belvenix.Services
             try
             {
                 string name = null;
-                var mOs = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+                using var mOs = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+                using var results = mOs.Get();
 
-                foreach (var item in mOs.Get())
+                foreach (var item in results)
                 {
                     name = item["Caption"].ToString();
                 }
@@ -457,7 +468,7 @@ namespace Belvenix.Services
 
         public string GetOSVersion()
         {
-            return Environment.Version.ToString();
+            return Environment.OSVersion.Version.ToString();
         }
 
         /// <summary>
@@ -469,9 +480,10 @@ namespace Belvenix.Services
             try
             {
                 string name = null;
-                var mOs = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+                using var mOs = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+                using var results = mOs.Get();
 
-                foreach (var item in mOs.Get())
+                foreach (var item in results)
                 {
                     name = item["Manufacturer"].ToString();
                 }
@@ -492,9 +504,10 @@ namespace Belvenix.Services
             try
             {
                 string name = null;
-                var mOs = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+                using var mOs = new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+                using var results = mOs.Get();
 
-                foreach (var item in mOs.Get())
+                foreach (var item in results)
                 {
                     name = item["OSArchitecture"].ToString();
                 }

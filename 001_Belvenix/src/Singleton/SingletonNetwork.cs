@@ -55,7 +55,7 @@ namespace Belvenix.Singleton
                     for (int i = 0; i < lines.Length; i++)
                     {
                         var parts = lines[i].Split('\t');
-                        if (!parts[0].Contains("#"))
+                        if (!parts[0].Contains("#") && parts.Length > 1)
                         {
                             localSettings.Add(parts[0], parts[1]);
                         }
@@ -223,7 +223,7 @@ namespace Belvenix.Singleton
                 var Request = new HttpRequestMessage
                 {
                     Method = HttpMethod.Delete,
-                    RequestUri = new Uri(BaseAddress + URL),
+                    RequestUri = new Uri(BaseAddress, URL),
                     Content = new StringContent(JsonConvert.SerializeObject(data), System.Text.Encoding.UTF8, "application/json")
                 };
                 HttpResponseMessage Response = await SendAsync(Request);
@@ -237,7 +237,7 @@ namespace Belvenix.Singleton
             catch (Exception ex)
             {
                 ServiceAddInReporter.Instance.makeLog("SingletonNetwork:Delete(Exception)", ex, "", "",false);
-                throw new Exception();
+                throw;
             }
         }
     }

@@ -125,6 +125,7 @@ namespace Belvenix.Singleton
         {
             try
             {
+                (sender as WebClient)?.Dispose();
                 if (e.Error != null)
                 {
                     DownloadCompleted?.Invoke(false, e.Error.Message);
@@ -161,10 +162,14 @@ namespace Belvenix.Singleton
                     }
 
                     flagCheckVersion = true;
+                    lockWasTaken = true;
                     HttpResponseMessage response = await httpClient.GetAsync("/api/download-link/");
                     responseString = await response.Content.ReadAsStringAsync();
                     responseString = responseString.Split(new string[] { "\"link-last-version\":" }, StringSplitOptions.None)[1];
                     var newVersionLink = responseString.Replace("}", "").Replace("\"", "");
+                    // An https service hands out its setup only over https, so it cannot be swapped on the way.
+                    if (httpClient.BaseAddress.Scheme == Uri.UriSchemeHttps && new Uri(newVersionLink).Scheme != Uri.UriSchemeHttps)
+                        throw new InvalidOperationException("The download link is not https: " + newVersionLink);
 
                     WebClient webClient = new WebClient();
                     webClient.DownloadFileCompleted += new AsyncCompletedEventHandler(Completed);
@@ -221,6 +226,13 @@ namespace Belvenix.Singleton
                         webClient.DownloadFileAsync(new Uri(newVersionLink), localAddressDownload);
 
                     }
+                    else
+                    {
+                        webClient.Dispose();
+                        flagCheckVersion = false;
+                        lockWasTaken = false;
+                        DownloadCompleted?.Invoke(false, null);
+                    }
                }
 
             }
@@ -229,6 +241,7 @@ namespace Belvenix.Singleton
                 flagCheckVersion = false;
                 lockWasTaken = false;
                 ServiceAddInReporter.Instance.makeLog("SingletonUpdater:UpdateToLatestVersion:" + responseString, ex,"","",true);
+                DownloadCompleted?.Invoke(false, ex.Message);
 
             }
             finally

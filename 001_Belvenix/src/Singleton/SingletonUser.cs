@@ -113,7 +113,7 @@ namespace Belvenix.Singleton
 
         /// <summary>
         /// Sends the profile request with whatever Authorization header the Token setter last set.
-        /// It returns true on a success status, returns null when GetAsync throws
+        /// It returns true on a success status, logs and returns null when GetAsync throws
         /// HttpRequestException, and throws HttpResponseException carrying the body for any other
         /// status.
         /// </summary>
@@ -126,9 +126,9 @@ namespace Belvenix.Singleton
             }
             catch (HttpRequestException ex)
             {
+                ServiceAddInReporter.Instance.makeLog("SingletonUser:FetchUserInfo", ex);
                 if (response != null)
                 {
-                    ServiceAddInReporter.Instance.makeLog("SingletonUser:FetchUserInfo", ex);
                     throw ex;
                 }
                 else

@@ -136,7 +136,15 @@ namespace Belvenix
             try
             {
                 dynamic DocProperties = SingletonGlobal.DicsTaskPane[uniquePanelId].DocProperties;
-                DocProperties[propertyName].Delete();
+                // A property not yet in the document is simply added below.
+                for (var i = 1; i <= DocProperties.Count; i++)
+                {
+                    if (DocProperties[i].Name == propertyName)
+                    {
+                        DocProperties[i].Delete();
+                        break;
+                    }
+                }
 
                 if (value is bool)
                 {
@@ -149,6 +157,11 @@ namespace Belvenix
                 else if (value is int)
                 {
                     DocProperties.Add(propertyName, false, MsoDocProperties.msoPropertyTypeNumber, value);
+                }
+                else
+                {
+                    // Any other value is stored as text, as GetMsoDocPropertyType does for other types.
+                    DocProperties.Add(propertyName, false, MsoDocProperties.msoPropertyTypeString, Convert.ToString((object)value, System.Globalization.CultureInfo.InvariantCulture));
                 }
                 _wordApplication.ActiveDocument.Saved = false;
             }

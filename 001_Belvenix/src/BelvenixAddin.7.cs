@@ -243,8 +243,8 @@ namespace Belvenix
 
         #region OnDisconnection
         /// <summary>
-        /// Quits the wrapped application and drops the reference. Failures are logged and shown in
-        /// a message box rather than thrown.
+        /// Releases the wrapped application and drops the reference; Word itself keeps running.
+        /// Failures are logged and shown in a message box rather than thrown.
         /// </summary>
         void IDTExtensibility2.OnDisconnection(ext_DisconnectMode RemoveMode, ref Array custom)
         {
@@ -253,8 +253,8 @@ namespace Belvenix
             {
                 if (null != _wordApplication)
                 {
-                    // Close Word and free memory
-                    _wordApplication.Quit();
+                    // Free memory; Word stays open with its documents
+                    _wordApplication.Dispose();
                     _wordApplication = null;
                 }
             }

@@ -203,6 +203,9 @@ namespace Belvenix
                 else
                 {
                     uniquePanelId = CreateCustomPanel(dynamicContext);
+                    // A pane that could not be built is logged there and the click is not counted.
+                    if (uniquePanelId == "")
+                        return;
                     flagNewCreatePanel = true;
                 }
                 // A newly created pane counts as ON whatever its visibility; otherwise the toggled

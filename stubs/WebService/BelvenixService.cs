@@ -268,7 +268,7 @@ namespace Belvenix.Stubs
                         rule.word = (string)data["new_word"];
                         rule.documents = rule.documents.Except(data["old_document_ids"].Select(x => x.ToString())).Union(data["document_ids"].Select(x => x.ToString())).ToList();
                         Touch(rule.documents);
-                        return Json(200, rule);
+                        return Json(202, rule);
                     }
                 case "POST /api/word_roots/":
                     return Json(200, Roots((string)JObject.Parse(request)["word"]));

@@ -69,6 +69,20 @@ namespace Belvenix.Tests
         }
 
         [Fact]
+        public void UnloadingTheAddinLeavesWordAndItsDocumentsOpen()
+        {
+            var word = new NetOffice.WordApi.Application();
+            word.Open("متن");
+            var addin = new BelvenixAddin();
+            typeof(BelvenixAddin).GetField("_wordApplication", BindingFlags.NonPublic | BindingFlags.Static)
+                .SetValue(null, new NetOffice.WordApi.Application(null, word));
+            Array custom = new object[0];
+            ((Extensibility.IDTExtensibility2)addin).OnDisconnection(Extensibility.ext_DisconnectMode.ext_dm_UserClosed, ref custom);
+            Assert.False(word.IsQuit);
+            Assert.Equal(1, word.Documents.Count);
+        }
+
+        [Fact]
         public void EveryRibbonCallbackIsAMethodOfTheAddin()
         {
             var ui = XDocument.Parse(new BelvenixAddin().GetCustomUI("Microsoft.Word.Document"));

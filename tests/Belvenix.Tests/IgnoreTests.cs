@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Belvenix.Models;
+using Belvenix.Panels;
 using Belvenix.Singleton;
 using Xunit;
 
@@ -32,11 +33,24 @@ namespace Belvenix.Tests
             Assert.Equal("كتاب", Assert.Single(await ignore.FetchWords(doc)).word);
 
             var docs = new List<string> { doc };
-            Assert.Equal(HttpStatusCode.OK, await ignore.EditIgnoreList("کتاب", rule.id, docs, docs));
+            Assert.Equal(HttpStatusCode.Accepted, await ignore.EditIgnoreList("کتاب", rule.id, docs, docs));
             Assert.Equal("کتاب", Assert.Single(await ignore.FetchIgnores(doc)).word);
             Assert.Equal(HttpStatusCode.NoContent, await ignore.RemoveFromIgnoreList(new List<int> { rule.id }, docs, true));
             Assert.Empty(await ignore.FetchIgnores(doc));
             Assert.Contains("روند", await ignore.FetchRootsOfWord("می\u200Cروند"));
+        }
+
+        [Fact]
+        public void EditingACopyOfAnEntryLeavesTheEntryAlone()
+        {
+            var entry = new N_IgnoredWords { word = "کتاب", documents = new List<string> { "1" } };
+            int notified = 0;
+            entry.PropertyChanged += (s, e) => notified++;
+            var copy = entry.DeepCopy();
+            copy.documents.Add("0");
+            copy.IsChecked = true;
+            Assert.Equal(new[] { "1" }, entry.documents);
+            Assert.Equal(0, notified);
         }
 
         [Fact]

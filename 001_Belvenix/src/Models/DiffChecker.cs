@@ -306,14 +306,17 @@ namespace Belvenix.Models
                                 {
                                     // Bracket errors are recomputed only after edits have settled,
                                     // and once per flagged edit because the flag is cleared first.
-                                    // Failures here are ignored.
+                                    // Failures here are logged.
                                     if (hasInvolver)
                                     {
                                         hasInvolver = false;
                                         UpdateInvolverErrors(current);
                                     }
                                 }
-                                catch { }
+                                catch (Exception ex)
+                                {
+                                    ServiceAddInReporter.Instance.makeLog("DiffChecker:UpdateInvolverErrors", ex);
+                                }
 
                                 // Ends the processing span. DismissedErrors is cleared only here,
                                 // once the document matches the snapshot.
@@ -324,8 +327,10 @@ namespace Belvenix.Models
                                     mainPanel.DismissedErrors.Clear();
                                     if (!mainPanel.ContinueServerErrorChecking)
                                         mainPanel.SetPaneState(PaneState.ProcessingEnd);
-                                    totalWatch.Stop();
-                                    totalTimeElapsed += totalWatch.Elapsed;
+                                    // A panel read from its saved file may end a span that never
+                                    // started the stopwatch.
+                                    totalWatch?.Stop();
+                                    totalTimeElapsed += totalWatch?.Elapsed ?? TimeSpan.Zero;
                                 }
                                 // Spaces out idle passes; the flag stays set during the wait, so
                                 // no other pass starts.

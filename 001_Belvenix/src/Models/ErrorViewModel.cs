@@ -154,7 +154,8 @@ namespace Belvenix.Models
         public string MultiSuggestText => Model.Type == ErrorType.Neshane ? Model.Word : Model.Word;
         public ErrorViewModel(Error errorModel)
         {
-            Settings.Default.PropertyChanged += Settings_PropertyChanged;
+            // A weak subscription, so the shared settings do not keep discarded view models alive.
+            PropertyChangedEventManager.AddHandler(Settings.Default, Settings_PropertyChanged, string.Empty);
             Model = errorModel;
         }
 

@@ -51,6 +51,9 @@ namespace Belvenix.Panels
         public N_IgnoredWords DeepCopy()
         {
             N_IgnoredWords c = (N_IgnoredWords)MemberwiseClone();
+            // The copy gets its own document list and no listeners of the original.
+            c.documents = documents == null ? null : new List<string>(documents);
+            c.PropertyChanged = null;
             return c;
         }
     }

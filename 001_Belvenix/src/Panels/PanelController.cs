@@ -445,14 +445,14 @@ namespace Belvenix.Panels
                     password = BelvenixAddin.LoginPass
 
                 };
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
 
-                var Request = new HttpRequestMessage();
+                using var Request = new HttpRequestMessage();
                 Request.Method = HttpMethod.Post;
-                Request.RequestUri = new Uri(SingletonNetwork.Instance.BaseAddress + "/api-token-auth/");
+                Request.RequestUri = new Uri(SingletonNetwork.Instance.BaseAddress, "/api-token-auth/");
                 Request.Content = new StringContent(JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
 
-                var Response = await httpClient.SendAsync(Request);
+                using var Response = await httpClient.SendAsync(Request);
 
 
                 if (Response.IsSuccessStatusCode)
@@ -526,6 +526,8 @@ namespace Belvenix.Panels
             catch (Exception e)
             {
                 Console.WriteLine("Error..... " + e.StackTrace);
+                CurrentState = loginState.failedLogin;
+                ServiceAddInReporter.Instance.makeLog(nameof(PanelLogin) + ":" + nameof(listenServer), e, forceLog:true);
             }
             finally
             {
@@ -592,6 +594,7 @@ namespace Belvenix.Panels
             }
             catch (Exception ex)
             {
+                ServiceAddInReporter.Instance.makeLog(nameof(PanelLogin) + ":" + nameof(UpdateUI), ex);
             }
         }
 

@@ -523,7 +523,8 @@ namespace Belvenix.Panels
 
         /// <summary>
         /// Picks the state from counts over the whole collection. An empty list gives IsBlank, or
-        /// HasEmptySearchResult when called from a search; none checked gives NoItemCheckd; all
+        /// HasEmptySearchResult when called from a search, as does a search that leaves nothing
+        /// in the view; none checked gives NoItemCheckd; all
         /// checked gives AllItemChecked; anything else gives HasCheckdItem. For example, 4 words
         /// with 4 checked give AllItemChecked, and with 1 checked give HasCheckdItem.
         /// </summary>
@@ -533,7 +534,7 @@ namespace Belvenix.Panels
             int selectedCount = tabIndex == 0 ? SelectedWordItems : SelectedIgnoreItems;
             int totalCount = tabIndex == 0 ? WordList.Count : IgnoreList.Count;
 
-            if (totalCount == 0)
+            if (totalCount == 0 || (search && view.IsEmpty))
             {
                 if (search)
                     SetTabState(tabIndex, UIState.HasEmptySearchResult);
@@ -880,19 +881,20 @@ namespace Belvenix.Panels
                 {
                     ShowMessage("خطا در حذف واژه از واژه\u200Cهای من");
                     Belvenix.Services.ServiceAddInReporter.Instance.makeLog("PanelIgnore:deleteBtn_Click:HttpResponseException", hrex);
-
+                    CurrentPageState = temp;
                 }
                 catch (HttpRequestException hex)
                 {
                     // Unlike the other catches, this message is kept until something replaces it.
                     ShowMessage("خطا در برقراری ارتباط با سرور", false);
                     Belvenix.Services.ServiceAddInReporter.Instance.makeLog("PanelIgnore:deleteBtn_Click:HttpRequestException", hex);
-
+                    CurrentPageState = temp;
                 }
                 catch (Exception ex)
                 {
                     ShowMessage("خطا در حذف واژه از واژه\u200Cهای من");
                     Belvenix.Services.ServiceAddInReporter.Instance.makeLog("PanelIgnore:deleteBtn_Click:Exception", ex);
+                    CurrentPageState = temp;
                 }
             }
         }
@@ -995,6 +997,7 @@ namespace Belvenix.Panels
                 ChkBxAll.IsChecked = false;
                 ChkBxAll.Unchecked += ChkBxAll_Changed;
 
+                ChkBxAll.IsEnabled = true;
                 deleteBtn.IsEnabled = true;
                 TxB_SearchField.IsEnabled = true;
                 ChkBxAll.Visibility = Visibility.Visible;
@@ -1019,6 +1022,7 @@ namespace Belvenix.Panels
                 // Setting true with the Checked handler attached runs ChkBxAll_Changed, which sets
                 // true on items that are already all checked.
                 ChkBxAll.IsChecked = true;
+                ChkBxAll.IsEnabled = true;
                 deleteBtn.IsEnabled = true;
                 TxB_SearchField.IsEnabled = true;
                 ChkBxAll.Visibility = Visibility.Visible;

@@ -484,8 +484,8 @@ namespace Belvenix.Panels
             }
         }
         /// <summary>
-        /// Empties the code collections of every item, then refreshes the footer from the stored
-        /// per-category sums. UpdateSettingListsCount refreshes those sums when codes are added
+        /// Empties the code collections of every item and zeroes the per-category sums, then
+        /// refreshes the footer. UpdateSettingListsCount refreshes those sums when codes are added
         /// again, as Startup does after this call in Loaded.
         /// </summary>
         private void ClearTotalItems()
@@ -498,6 +498,8 @@ namespace Belvenix.Panels
                 item.CorrectionType.CorrectionCodes.Clear();
             foreach (var item in lstNumberSetting)
                 item.CorrectionType.CorrectionCodes.Clear();
+            totalDastoorKhat = totalNevise = totalNumber = totalFasele = 0;
+            SelectedDastoorKhat = SelectedNevise = SelectedNumber = SelectedFasele = 0;
             UpdateTotalItems();           
         }
         /// <summary>
@@ -546,7 +548,8 @@ namespace Belvenix.Panels
                         // New errors get the dismissal handler so later IsDismissed changes keep
                         // the counts in step.
                         newErr.PropertyChanged += TotalErrors_PropertyChanged;
-                        UpdateSettingListsCount(newErr.Model.Code, true);
+                        if (!newErr.Model.IsDismissed)
+                            UpdateSettingListsCount(newErr.Model.Code, true);
                     }
                 }
                 if (e.OldItems != null)
@@ -554,9 +557,11 @@ namespace Belvenix.Panels
                     foreach (ErrorViewModel oldErr in e.OldItems)
                     {
                         // Detaching from removed errors stops them from updating this panel's
-                        // counts after they leave the collection.
+                        // counts after they leave the collection. A dismissed error's code left
+                        // the counts when it was dismissed.
                         oldErr.PropertyChanged -= TotalErrors_PropertyChanged;
-                        UpdateSettingListsCount(oldErr.Model.Code, false);
+                        if (!oldErr.Model.IsDismissed)
+                            UpdateSettingListsCount(oldErr.Model.Code, false);
                     }
                 }
             }

@@ -112,10 +112,10 @@ namespace Belvenix.Panels
                     msgContent.Clear();
                 }
 			}
-			catch (HttpRequestException ex)
+			catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
 			{
-				// Only HttpRequestException is caught here. The failure is shown to the user and
-				// logged under this method's name.
+				// A request error or a timeout is shown to the user and logged under this
+				// method's name.
 				ShowMessage("ثبت نظر شما با مشکل مواجه شد.");
 				ServiceAddInReporter.Instance.makeLog("PanelSendMsg:SendMsgBtn_Click",ex);
 			}
@@ -123,14 +123,17 @@ namespace Belvenix.Panels
 
 		/// <summary>
 		/// Runs fire-and-forget: it shows the text, waits four seconds without blocking the UI,
-		/// then blanks it.
+		/// then blanks it unless a newer message took its place.
 		/// </summary>
 		private async void ShowMessage(string msg)
 		{
+			int shown = ++messagesShown;
 			TxtBlock_msg.Text = msg;
 			await Task.Delay(4000);
-			TxtBlock_msg.Text = "";
+			if (shown == messagesShown)
+				TxtBlock_msg.Text = "";
 		}
+		private int messagesShown;
 
 		private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
 		{

@@ -520,7 +520,7 @@ namespace Belvenix.Panels
         {
             try
             {
-                var dialog = new AddItem(lstFonts.ToList(), uniquePanelId, false);
+                var dialog = new AddItem(lstStyles.ToList(), uniquePanelId, false);
                 bool? result = await ShowDialog(dialog);
 
 
@@ -638,12 +638,12 @@ namespace Belvenix.Panels
         }
 
         /// <summary>
-        /// Both ways back, this button and Escape, save first and then route to the main panel.
+        /// Both ways back, this button and Escape, save; SaveSetting routes to the main panel once
+        /// the settings are saved.
         /// </summary>
         private void BackButton_Click(object sender, RoutedEventArgs e)
         {
             SaveSetting();
-            Router.NavigateTo(PanelType.MainPanel, uniquePanelId);
 
         }
 
@@ -655,7 +655,6 @@ namespace Belvenix.Panels
             if (e.Key == Key.Escape)
             {
                 SaveSetting();
-                Router.NavigateTo(PanelType.MainPanel, uniquePanelId);
             }
         }
 

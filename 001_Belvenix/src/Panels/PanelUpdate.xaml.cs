@@ -82,16 +82,25 @@ namespace Belvenix.Panels
 			// The page is its own data context, so the notifying properties above feed the XAML
 			// bindings.
 			this.DataContext = this;
-			// Attaches handlers to the single shared updater instance; its callbacks drive all
-			// status changes on this page.
-			SingletonUpdater.Instance.ProgressChanged += OnDownloadProgressChanged;
-			SingletonUpdater.Instance.DownloadCompleted += OnDownloadCompleted;
-			SingletonUpdater.Instance.SetupCompleted += OnSetupCompleted;
 			Loaded += PanelUpdate_Loaded;
+			Unloaded += PanelUpdate_Unloaded;
+		}
+
+		// A page that is left lets go of the shared updater; it attaches again when shown again.
+		private void PanelUpdate_Unloaded(object sender, RoutedEventArgs e)
+		{
+			SingletonUpdater.Instance.ProgressChanged -= OnDownloadProgressChanged;
+			SingletonUpdater.Instance.DownloadCompleted -= OnDownloadCompleted;
+			SingletonUpdater.Instance.SetupCompleted -= OnSetupCompleted;
 		}
 
 		private void PanelUpdate_Loaded(object sender, RoutedEventArgs e)
 		{
+			// Attaches handlers to the single shared updater instance while the page is shown; its
+			// callbacks drive all status changes on this page.
+			SingletonUpdater.Instance.ProgressChanged += OnDownloadProgressChanged;
+			SingletonUpdater.Instance.DownloadCompleted += OnDownloadCompleted;
+			SingletonUpdater.Instance.SetupCompleted += OnSetupCompleted;
 			BelvenixAddin.FlagRibbon = false;
 			SingletonGlobal.DicsTaskPane[uniquePanelId].MainPanel.ReloadLines();
 		}
@@ -112,7 +121,8 @@ namespace Belvenix.Panels
 			this.Dispatcher.Invoke(() =>
 			{
 				// A finished download clears the downloading flag either way. Success moves the
-				// status to the install step; failure shows the updater's error text.
+				// status to the install step; failure shows the updater's error text and lets the
+				// user try again.
 				IsDownloading = false;
 				if (success)
 				{
@@ -121,6 +131,7 @@ namespace Belvenix.Panels
 				else
 				{
 					DownloadStatus = $"خطا در دانلود: {errorMessage}";
+					UpdateButton.IsEnabled = true;
 				}
 			});
 		}

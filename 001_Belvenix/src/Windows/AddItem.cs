@@ -1,5 +1,5 @@
 /*
- * Shows a searchable multi-select list of either installed font families or the active document's
+ * Shows a searchable multi-select list of either installed font families or the panel document's
  * style names, and returns the items the user picks. The constructor fills the full list through
  * loadSystemFonts. For documents saved in the XML format, it also pulls the font or style names
  * found in the document's markup, and the checkbox switches RefreshList between these two sources.
@@ -85,6 +85,8 @@ namespace Belvenix.Windows
         /// </summary>
         private List<string> _documentFonts = new List<string>();
         private List<string> _documentStyles = new List<string>();
+        // The panel's document, whose styles the style mode lists.
+        private NetOffice.WordApi.Document _document;
 
         // Show only used items settings
         private bool _showOnlyUsedFonts = false;
@@ -104,6 +106,7 @@ namespace Belvenix.Windows
 
             this.DataContext = this;
             var document = SingletonGlobal.DicsTaskPane[uniquePanelId].CurDocInfo.Document;
+            _document = document;
             // Only XML-format saves are parsed through WordOpenXML and enable the used-items
             // checkbox. For any other format the checkbox stays unchecked and disabled, so the
             // full list is the only source.
@@ -135,10 +138,11 @@ namespace Belvenix.Windows
             loadSystemFonts();
             if (isDOCX)
             {
+                // A markup that cannot be read leaves the used-items list empty.
                 if (_isFontMode)
-                    _documentFonts = GetUsedFontsFromWord(document);
+                    _documentFonts = GetUsedFontsFromWord(document) ?? new List<string>();
                 else
-                    _documentStyles = GetUsedStylesFromWord(document);
+                    _documentStyles = GetUsedStylesFromWord(document) ?? new List<string>();
             }
 
             // Order matters here. The document list is filled above, because setting IsChecked to
@@ -223,9 +227,9 @@ namespace Belvenix.Windows
         }
         /// <summary>
         /// Gathers the w:val of every paragraph, run and table style reference in the document's
-        /// markup, merged case-insensitively and sorted. The values are the style identifiers
-        /// written in the markup. Any exception, such as unparsable XML, is logged and null is
-        /// returned.
+        /// markup, merged case-insensitively and sorted. The style identifiers written there are
+        /// turned into the names their w:style definitions give. Any exception, such as
+        /// unparsable XML, is logged and null is returned.
         /// </summary>
         private List<string> GetUsedStylesFromWord(NetOffice.WordApi.Document document)
         {
@@ -239,6 +243,14 @@ namespace Belvenix.Windows
                 string wordOpenXML = document.WordOpenXML;
                 XDocument xDoc = XDocument.Parse(wordOpenXML);
                 XNamespace w = "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
+                var styleNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                foreach (var style in xDoc.Descendants(w + "style"))
+                {
+                    var id = style.Attribute(w + "styleId")?.Value;
+                    var name = style.Element(w + "name")?.Attribute(w + "val")?.Value;
+                    if (id != null && name != null)
+                        styleNames[id] = name;
+                }
 
                 // Paragraph Styles
                 foreach (var pStyle in xDoc.Descendants(w + "pStyle"))
@@ -265,6 +277,8 @@ namespace Belvenix.Windows
                 }
 
                 return usedStyles
+                    .Select(s => styleNames.TryGetValue(s, out var name) ? name : s)
+                    .Distinct(StringComparer.OrdinalIgnoreCase)
                     .OrderBy(s => s)
                     .ToList();
             }
@@ -341,6 +355,7 @@ namespace Belvenix.Windows
                     // each family contributes its Name.
                     InstalledFontCollection installedFontCollection = new InstalledFontCollection();
                     FontFamily[] fontFamilies = installedFontCollection.Families;
+                    installedFontCollection.Dispose();
                     _allSystemFonts.Clear();
                     foreach (FontFamily fontFamily in fontFamilies)
                     {
@@ -370,8 +385,8 @@ namespace Belvenix.Windows
                 {
                     _allSystemStyles.Clear();
                     // In style mode, candidates come from the Styles collection of the
-                    // application's active document, using each style's localized name.
-                    var paragraphStyles = BelvenixAddin.Application.ActiveDocument.Styles
+                    // panel's document, using each style's localized name.
+                    var paragraphStyles = _document.Styles
                         .Cast<NetOffice.WordApi.Style>();
                     foreach (NetOffice.WordApi.Style item in paragraphStyles)
                     {
@@ -392,6 +407,7 @@ namespace Belvenix.Windows
                     // From here on, ViewList refers to a new collection copied from SourceList.
                     // The list box is pointed at it only when that list is non-empty.
                     ViewList = new ObservableCollection<string>(SourceList);
+                    OnPropertyChanged(nameof(ViewList));
                     if (SourceList.Count > 0)
                     {
                         listBox.ItemsSource = ViewList;

@@ -87,8 +87,8 @@ namespace Belvenix.Windows
 
         private async void AddWordToDictionary()
         {
-            // Any exception in this method is caught at the end and ignored, leaving the dialog
-            // open with its current message.
+            // Any exception in this method is caught at the end and logged, leaving the dialog
+            // open with the failure message.
             try
             {
                 string inputText = InputTextBox.Text;
@@ -134,9 +134,9 @@ namespace Belvenix.Windows
 
                     IgnResponse = await user.EditIgnoreList(inputText, IW.id, strDocID, strprevDocID);
 
-                    // Error counts are reset only when the word text changed. A change of scope
-                    // alone skips the reset.
-                    if (IW.word != tempIW.word) // Invoke Error Count Update
+                    // Error counts are reset only when the server took a changed word text. A
+                    // change of scope alone skips the reset.
+                    if (IW.word != tempIW.word && (IgnResponse == HttpStatusCode.Created || IgnResponse == HttpStatusCode.Accepted)) // Invoke Error Count Update
                         SingletonGlobal.DicsTaskPane[uniquePanelId].MainPanel.ResetTotalError();
                 }
                 // Add to dic
@@ -174,9 +174,10 @@ namespace Belvenix.Windows
                     ErrorMsg = "امکان اضافه\u200Cکردن واژه وجود ندارد!";
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                ServiceAddInReporter.Instance.makeLog("AddtoDic:AddWordToDictionary", ex);
+                ErrorMsg = "امکان اضافه\u200Cکردن واژه وجود ندارد!";
             }
         }
 

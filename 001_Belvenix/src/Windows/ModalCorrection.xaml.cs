@@ -251,7 +251,7 @@ namespace Belvenix.Windows
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { Belvenix.Services.ServiceAddInReporter.Instance.makeLog("ModalCorrection:StartReplaceAll", ex); }
             finally
             {
                 // The flag is tested because an exception thrown before it was set should not lead
@@ -374,7 +374,7 @@ namespace Belvenix.Windows
                     ReplaceAllInText("ڪ", "ک");
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { Belvenix.Services.ServiceAddInReporter.Instance.makeLog("ModalCorrection:StartPrimaryCorrection", ex); }
             finally
             {
                 // The error count is always refreshed once here, whether the loop finished, was

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 
@@ -12,8 +11,8 @@ namespace Belvenix
 
         private static void Main(string[] args)
         {
-            int s = 0;
-            while (s < args.Count())
+            int i = 0;
+            while (i < args.Length)
             {
                 try
                 {
@@ -22,16 +21,15 @@ namespace Belvenix
                     client.Connect("127.0.0.1", 9808);
                     // Every occurrence of the prefix is removed, case-sensitively, not just a
                     // leading one.
-                    string msg = args[s].Replace("belvenixplus:", "");
-                    string str = msg;
-                    Stream stm = client.GetStream();
+                    string msg = args[i].Replace("belvenixplus:", "");
+                    Stream stream = client.GetStream();
 
                     // ASCII turns any character above 127 into '?', so non-ASCII link text arrives
                     // altered.
-                    ASCIIEncoding asen = new ASCIIEncoding();
-                    byte[] ba = asen.GetBytes(str);
+                    ASCIIEncoding encoding = new ASCIIEncoding();
+                    byte[] bytes = encoding.GetBytes(msg);
 
-                    stm.Write(ba, 0, ba.Length);
+                    stream.Write(bytes, 0, bytes.Length);
 
                     client.Close();
                 }
@@ -42,7 +40,7 @@ namespace Belvenix
                 // Counter advances outside the try, so a failure on one argument (no listener,
                 // refused connection) skips only that argument and the loop still reaches the
                 // rest.
-                s = s + 1;
+                i = i + 1;
             }
 
 

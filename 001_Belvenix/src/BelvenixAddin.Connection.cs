@@ -34,7 +34,6 @@ using System.Windows.Forms;
 using WordAPI = NetOffice.WordApi;
 
 using static Belvenix.Properties.Settings;
-using WindowsTaskPane;
 using ClassInit = Belvenix.Classes.ClassInit;
 #endregion
 #endregion

@@ -15,7 +15,6 @@ using NetOffice.WordApi;
 using NetOffice.WordApi.Behind;
 using NetOffice.WordApi.Enums;
 using NetOffice.WordApi.Events;
-using Belvenix.Classes.ClassEnum;
 using Microsoft.Win32;
 using Belvenix.Classes.ClassInit;
 using Belvenix.Panels;
@@ -36,7 +35,6 @@ using System.Xml.Linq;
 using Application = System.Windows.Forms.Application;
 using Button = NetOffice.OfficeApi.Button;
 using System.Windows.Forms;
-using Belvenix.Panels.Pages;
 
 namespace Belvenix
 {

@@ -12,8 +12,6 @@ using NetOffice.OfficeApi.Enums;
 using NetOffice.OfficeApi.Tools.Utils;
 using NetOffice.WordApi;
 using NetOffice.WordApi.Enums;
-using Belvenix.Commands;
-using Belvenix.UIs;
 using Belvenix.Utils;
 using System;
 using System.Windows;

@@ -20,7 +20,6 @@ using Belvenix.Classes;
 using Belvenix.Singleton;
 using Newtonsoft.Json;
 using System.Web;
-using Belvenix.Enums;
 using System.Windows.Controls;
 using System.Net.NetworkInformation;
 

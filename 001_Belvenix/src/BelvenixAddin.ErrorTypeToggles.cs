@@ -13,12 +13,10 @@ using Extensibility;
 using NetOffice;
 using NetOffice.OfficeApi;
 using System.Windows.Forms;
-using Belvenix.Parts;
 using wordApp = NetOffice.WordApi.Application;
 using wordPane = NetOffice.WordApi.CustomTaskPane;
 using Belvenix.Services;
 using Belvenix.Utils;
-using Belvenix.Analyzer;
 
 namespace Belvenix
 {

@@ -30,7 +30,6 @@ using NetOffice.OfficeApi.Enums;
 using NetOffice.OfficeApi.Tools;
 using NetOffice.OfficeApi.Tools.Utils;
 
-using Belvenix.Components.Paneltab;
 using Belvenix.Properties;
 using Belvenix.Services;
 using Belvenix.Utils;

@@ -20,7 +20,6 @@ using NetOffice.WordApi.Enums;
 using Newtonsoft.Json;
 using Belvenix.Services;
 using Belvenix.Utils;
-using Belvenix.View;
 using System.Runtime.CompilerServices;
 using MessageBox = System.Windows.MessageBox;
 using Keyboard = System.Windows.Input.Keyboard;

@@ -25,11 +25,8 @@ using System.Windows.Media;
 using Belvenix.Singleton;
 using Belvenix.Utils;
 using Belvenix.Classes;
-using Belvenix.Extensions;
 using System.Windows;
-using Belvenix.Tokens;
 using System.Linq;
-using Belvenix.Rules.Write;
 using Belvenix.Classes.ClassInit;
 
 namespace Belvenix

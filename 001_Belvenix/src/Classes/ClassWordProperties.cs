@@ -27,8 +27,6 @@ namespace Belvenix.Classes
         public List<string> Fonts { get; set; } = new List<string>();
         public List<string> Styles { get; set; } = new List<string>();
     }
-
-    public static class ClassVariousFunctions { }
 }
 
 namespace Belvenix.Classes.ClassInit
@@ -62,9 +60,4 @@ namespace Belvenix.Exceptions
         public HttpResponseException() { }
         public HttpResponseException(string message) : base(message) { }
     }
-}
-
-namespace Belvenix.Singleton
-{
-    public static class SingletonAssets { }
 }

@@ -15,7 +15,6 @@ using Newtonsoft.Json;
 using Belvenix.Classes;
 using Belvenix.GraphicEngine;
 using Belvenix.Models;
-using Belvenix.Models.Subscription;
 using Belvenix.Services;
 using Belvenix.Singleton;
 using Belvenix.Utils;

@@ -12,8 +12,6 @@ using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
 using NetOffice.WordApi.Enums;
 using Belvenix.Classes;
-using Belvenix.Commands;
-using Belvenix.Core.Grammar.Commands;
 using Belvenix.Properties;
 using Belvenix.Services;
 using Belvenix.Singleton;

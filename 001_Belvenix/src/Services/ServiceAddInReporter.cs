@@ -25,7 +25,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
 using System.Security.Principal;
-using static Belvenix.Singleton.SingletonAssets;
 
 namespace Belvenix.Services
 {

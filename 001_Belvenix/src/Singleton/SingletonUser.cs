@@ -18,7 +18,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using static Belvenix.Classes.ClassVariousFunctions;
 
 namespace Belvenix.Singleton
 {

@@ -178,7 +178,7 @@ namespace Belvenix
                 if (!SingletonGlobal.DicsTaskPane.TryGetValue(uniquePanelId, out ClassWordProperties taskPane) || taskPane.MainPanel == null) return;
                 MainPanel panel = taskPane.MainPanel;
                 string CurrLoadedDocHash = panel.Prev_doc;
-                XNamespace cusNS = "BelvenixPlus_Dismissed";
+                XNamespace cusNS = AppConstants.NS_Dismissed;
                 // Old parts are deleted first, so the document ends up with only the part added
                 // below in this namespace.
                 ClearCustomXMLPart_Dismissed(doc);
@@ -200,10 +200,10 @@ namespace Belvenix
                 //Save Part
                 XElement pluginXML =
                         new XElement(cusNS + "PluginData",
-                        new XElement(cusNS + "Data", json)
+                        new XElement(cusNS + AppConstants.NS_Element, json)
                         );
                 // The panel's ShowDismissed setting is stored along with the errors.
-                ModifyProperty("chekBoxShowDismiss", panel.ShowDismissed, uniquePanelId);
+                ModifyProperty(AppConstants.CP_DismissCheckBox, panel.ShowDismissed, uniquePanelId);
                 doc.CustomXMLParts.Add(pluginXML.ToString());
 
                 // Saving needs all four: a path on disk, a document that was clean beforehand, a
@@ -226,7 +226,7 @@ namespace Belvenix
                 if (!SingletonGlobal.DicsTaskPane.TryGetValue(uniquePanelId, out ClassWordProperties taskPane) || taskPane.MainPanel == null) return;
                 MainPanel panel = taskPane.MainPanel;
                 string CurrLoadedDocHash = panel.Prev_doc;
-                XNamespace cusNS = "BelvenixPlus_Errors";
+                XNamespace cusNS = AppConstants.NS_Errors;
                 ClearCustomXMLPart_Errors(doc);
 
                 var errorList = new
@@ -249,10 +249,10 @@ namespace Belvenix
 
                 XElement pluginXML =
                     new XElement(cusNS + "PluginData",
-                        new XAttribute("SavedDate", savedDateStr),
-                        new XElement(cusNS + "Data", finalJson)
+                        new XAttribute(AppConstants.NS_SavedDate, savedDateStr),
+                        new XElement(cusNS + AppConstants.NS_Element, finalJson)
                     );
-                ModifyProperty("chekBoxShowDismiss", panel.ShowDismissed, uniquePanelId);
+                ModifyProperty(AppConstants.CP_DismissCheckBox, panel.ShowDismissed, uniquePanelId);
                 doc.CustomXMLParts.Add(pluginXML.ToString());
                 if ((!String.IsNullOrEmpty(doc.Path) && DocIsSaved) && saveManually && !doc.ReadOnly)
                     doc.Save();
@@ -267,7 +267,7 @@ namespace Belvenix
         {
             try
             {
-                XNamespace cusNS = "BelvenixPlus_Errors";
+                XNamespace cusNS = AppConstants.NS_Errors;
                 CustomXMLParts cusXMLParts = doc.CustomXMLParts.SelectByNamespace(cusNS.NamespaceName);
                 // Runs backward over the 1-based collection so that each index still refers to a
                 // part if deleting one shrinks the collection.
@@ -286,7 +286,7 @@ namespace Belvenix
         {
             try
             {
-                XNamespace cusNS = "BelvenixPlus_Dismissed";
+                XNamespace cusNS = AppConstants.NS_Dismissed;
                 CustomXMLParts cusXMLParts = doc.CustomXMLParts.SelectByNamespace(cusNS.NamespaceName);
 
                 for (int i = cusXMLParts.Count; i >= 1; i--)

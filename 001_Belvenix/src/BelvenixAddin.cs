@@ -301,15 +301,15 @@ namespace Belvenix
                 FileSettings fs = settings;
                 // The cast throws if the stored value is not a bool, ending the method through the
                 // catch.
-                fs.SaveErrorList = (bool)(ReadProperty("SaveErrorList", typeof(bool), uniquePanelId, settings));
+                fs.SaveErrorList = (bool)(ReadProperty(AppConstants.CP_SaveErrors, typeof(bool), uniquePanelId, settings));
 
                 // Comma-separated names become a list with empty entries dropped, e.g. "A,,B"
                 // gives ["A", "B"]; a null result makes Split throw.
-                settings.Fonts = (ReadProperty("ListFont", typeof(string), uniquePanelId, settings) as string).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-                settings.Styles = (ReadProperty("ListStyle", typeof(string), uniquePanelId, settings) as string).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                settings.Fonts = (ReadProperty(AppConstants.CP_ListFont, typeof(string), uniquePanelId, settings) as string).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                settings.Styles = (ReadProperty(AppConstants.CP_ListStyle, typeof(string), uniquePanelId, settings) as string).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                 // The document ID is read only while it is negative, so an ID already set is kept.
                 if (wordInf.ActiveDocID < 0)
-                    wordInf.ActiveDocID = ReadProperty("BelvenixDocID", typeof(int), uniquePanelId);
+                    wordInf.ActiveDocID = ReadProperty(AppConstants.CP_DocumentID, typeof(int), uniquePanelId);
             }
             catch (Exception ex)
             {

@@ -390,7 +390,7 @@ namespace Belvenix.Panels
                     DismissedErrors = result.errors;
                 }
                 catch { }
-                ShowDismissed = BelvenixAddin.ReadProperty("chekBoxShowDismiss", typeof(bool), uniquePanelId);
+                ShowDismissed = BelvenixAddin.ReadProperty(AppConstants.CP_DismissCheckBox, typeof(bool), uniquePanelId);
                 SafeTimeProvider.StartSyncWithServer(30);
                 ServiceAddInReporter.Instance.LogSystemInfo();
                 ServiceAddInReporter.Instance.LogAddinVersion();
@@ -432,7 +432,7 @@ namespace Belvenix.Panels
         public (string Prev_Doc, List<ErrorViewModel> errors) LoadDismissedDataFromXMLPart(Document doc)
         {
 
-            XNamespace ignoredNamespace = "BelvenixPlus_Dismissed";
+            XNamespace ignoredNamespace = AppConstants.NS_Dismissed;
             try
             {
                 // Find the CustomXMLPart by its namespace
@@ -458,7 +458,7 @@ namespace Belvenix.Panels
                     return (String.Empty, []);
                 }
                 // Locate the <Data> element inside the root
-                var dataElement = xDoc1.Root.Element(ignoredNamespace + "Data");
+                var dataElement = xDoc1.Root.Element(ignoredNamespace + AppConstants.NS_Element);
                 if (dataElement == null || string.IsNullOrWhiteSpace(dataElement.Value))
                 {
                     return (String.Empty, []);
@@ -493,7 +493,7 @@ namespace Belvenix.Panels
         /// </summary>
         public (string Prev_Doc, List<ErrorViewModel> errors) LoadErrorsDataFromXMLPart(Document doc)
         {
-            XNamespace ignoredNamespace = "BelvenixPlus_Errors";
+            XNamespace ignoredNamespace = AppConstants.NS_Errors;
             try
             {
                 // Find the CustomXMLPart by its namespace
@@ -519,7 +519,7 @@ namespace Belvenix.Panels
                     return (String.Empty, []);
                 }
                 // Locate the <Data> element inside the root
-                var dataElement = xDoc1.Root.Element(ignoredNamespace + "Data");
+                var dataElement = xDoc1.Root.Element(ignoredNamespace + AppConstants.NS_Element);
                 if (dataElement == null || string.IsNullOrWhiteSpace((string)dataElement.Value))
                 {
                     return (String.Empty, []);
@@ -2217,7 +2217,7 @@ namespace Belvenix.Panels
                 // Correction type used in the logs: ALL for bulk, CLK for a click, PRE during
                 // pre-processing. GetMainCorrectnessType turns ALL and CLK into USRALL and USR
                 // when the error's state name contains User.
-                var name = bAll ? "ALL" : (!IsInPreProcess ? "CLK" : "PRE");
+                var name = bAll ? CorrectnessType.All : (!IsInPreProcess ? CorrectnessType.Clk : CorrectnessType.Pre);
                 string curCorrectnessType = GetMainCorrectnessType(errInit.State.ToString(), name);
                 fiveNextErrors?.Clear();
                 if (bExpand)
@@ -2283,7 +2283,7 @@ namespace Belvenix.Panels
                     if (DoCorrection(errInit, curCorrectnessType, curText, paragsStart))
                     {
                         replaceCount++;
-                        if (curCorrectnessType != "PRE")
+                        if (curCorrectnessType != CorrectnessType.Pre)
                             SendCorrectionLog(errInit, errInit.Model.Replace, curCorrectnessType);
                     }
                     else bExpand = false;
@@ -2657,10 +2657,10 @@ namespace Belvenix.Panels
         /// </summary>
         public string GetMainCorrectnessType(string errState, string correctType)
         {
-            if (correctType != "PRE" && errState.Contains("User"))
+            if (correctType != CorrectnessType.Pre && errState.Contains("User"))
             {
-                if (correctType == "ALL") return "USRALL";
-                else return "USR";
+                if (correctType == CorrectnessType.All) return CorrectnessType.UserAll;
+                else return CorrectnessType.User;
             }
             return correctType;
         }

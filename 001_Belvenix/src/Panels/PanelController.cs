@@ -343,7 +343,7 @@ namespace Belvenix.Panels
 
                 Document curDoc = SingletonGlobal.DicsTaskPane[uniquePanelId].CurDocInfo.Document;
                 bool isSaved = curDoc.Saved;
-                BelvenixAddin.ModifyProperty("BelvenixDocID", SingletonGlobal.DicsTaskPane[uniquePanelId].ActiveDocID, uniquePanelId);
+                BelvenixAddin.ModifyProperty(AppConstants.CP_DocumentID, SingletonGlobal.DicsTaskPane[uniquePanelId].ActiveDocID, uniquePanelId);
                 if (isSaved)
                 {
                     if (!String.IsNullOrEmpty(curDoc.Path))
@@ -384,7 +384,7 @@ namespace Belvenix.Panels
         public string GetLastErrorCacheSavedDate()
         {
             Document curDoc = SingletonGlobal.DicsTaskPane[uniquePanelId].CurDocInfo.Document;
-            string errorCacheNameSpaceString = "BelvenixPlus_Errors";
+            string errorCacheNameSpaceString = AppConstants.NS_Errors;
             CustomXMLParts errorCacheXmlParts;
             try
             {

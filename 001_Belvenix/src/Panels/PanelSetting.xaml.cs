@@ -269,7 +269,7 @@ namespace Belvenix.Panels
                 if (strFonts != "-1")
                 {
                     SingletonGlobal.DicsTaskPane[uniquePanelId].Settings.Fonts = strFonts.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-                    BelvenixAddin.ModifyProperty("ListFont", strFonts, uniquePanelId);
+                    BelvenixAddin.ModifyProperty(AppConstants.CP_ListFont, strFonts, uniquePanelId);
                     mainPanelObj.ResetTotalError();
                 }
 
@@ -277,13 +277,13 @@ namespace Belvenix.Panels
                 if (strFonts != "-1")
                 {
                     SingletonGlobal.DicsTaskPane[uniquePanelId].Settings.Styles = strFonts.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-                    BelvenixAddin.ModifyProperty("ListStyle", strFonts, uniquePanelId);
+                    BelvenixAddin.ModifyProperty(AppConstants.CP_ListStyle, strFonts, uniquePanelId);
                     mainPanelObj.ResetTotalError();
                 }
 
                 // Written both through ModifyProperty and to the in-memory FileSettings, so later
                 // reads of Settings in this pane see the new value.
-                BelvenixAddin.ModifyProperty("SaveErrorList", toggle_SaveErrorList.IsChecked.Value, uniquePanelId);
+                BelvenixAddin.ModifyProperty(AppConstants.CP_SaveErrors, toggle_SaveErrorList.IsChecked.Value, uniquePanelId);
                 SingletonGlobal.DicsTaskPane[uniquePanelId].Settings.SaveErrorList = toggle_SaveErrorList.IsChecked.Value;
                
                 Settings.Default["HamzeSetting"] = radio_Hamze_Nim.IsChecked.Value;

@@ -222,7 +222,7 @@ namespace Belvenix.Windows
                             continue;
                         }
 
-                        var detectFlag = mainPanel.GetMainCorrectnessType(errReplacement.State.ToString(), "ALL");
+                        var detectFlag = mainPanel.GetMainCorrectnessType(errReplacement.State.ToString(), CorrectnessType.All);
                         mainPanel.SetErrorReplace(tmpErrors[ei], errReplacement);
                         // Only a correction that DoCorrection reports as made advances the counter
                         // and the progress bar.

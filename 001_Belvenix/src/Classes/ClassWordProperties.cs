@@ -42,7 +42,7 @@ namespace Belvenix.Classes.ClassInit
         /// <summary>The document's id on the checking service; -1 until one is read or given.</summary>
         public int ActiveDocID { get; set; } = -1;
         public bool IsRunning { get; set; }
-        public bool IsErrorCachReliable { get; set; }
+        public bool IsErrorCacheReliable { get; set; }
         // The WPF-typed members keep their values in object fields, so that the rest of the class
         // loads where WPF is absent.
         object mainNavigation, mainPanel, primaryCorrection;

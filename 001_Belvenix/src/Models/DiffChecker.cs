@@ -63,7 +63,7 @@ namespace Belvenix.Models
         /// Set while CheckDiffAsync or AddToDictionaryAsync is working. CheckDiffAsync returns at
         /// once when it is set, and AddToDictionaryAsync polls until it clears.
         /// </summary>
-        private bool isrunnigOperation = false;
+        private bool isRunningOperation = false;
         /// <summary>
         /// Set when a processed change inserted or deleted a bracket character. While set,
         /// RemoveErrorAndRelations also removes PUC49 and PUC50 errors in the edited range. The
@@ -113,13 +113,13 @@ namespace Belvenix.Models
         {
             try
             {
-                if (!isrunnigOperation && !mainPanel.IsInPreProcess && !mainPanel.IsInCorrectAll && !BelvenixAddin.FlagBelvenixOff)
+                if (!isRunningOperation && !mainPanel.IsInPreProcess && !mainPanel.IsInCorrectAll && !BelvenixAddin.FlagBelvenixOff)
                 {
                     try
                     {
                         // Set inside the inner try so the finally clears it even after a failed
                         // pass.
-                        isrunnigOperation = true;
+                        isRunningOperation = true;
 
                         // A reset request is consumed here and replaces normal processing for this
                         // pass. ResetAll runs on the panel's dispatcher, and only when there is a
@@ -343,7 +343,7 @@ namespace Belvenix.Models
                     }
                     finally
                     {
-                        isrunnigOperation = false;
+                        isRunningOperation = false;
                     }
                 }
             }
@@ -643,11 +643,11 @@ namespace Belvenix.Models
         /// </summary>
         public async void AddToDictionaryAsync(string addedIgnore, bool addedCode)
         {
-            while (isrunnigOperation)
+            while (isRunningOperation)
                 await Task.Delay(10);
             try
             {
-                isrunnigOperation = true;
+                isRunningOperation = true;
 
                 List<Error> affectedList = FindExistingErrors(addedIgnore, addedCode);
                 bool[] mask = Enumerable.Repeat(true, mainPanel.Prev_doc.Length).ToArray();
@@ -671,7 +671,7 @@ namespace Belvenix.Models
 
             }
             catch { }
-            finally { isrunnigOperation = false; }
+            finally { isRunningOperation = false; }
         }
         /// <summary>
         /// With addedCode the argument is an error code matched exactly. Otherwise it is a word,

@@ -226,11 +226,11 @@ namespace Belvenix.Panels
         /// <summary>
         /// WinForms timers, so their ticks run on the UI thread. They are created in
         /// MainPanel_Loaded, and checkServerConnection is also rebuilt by ServerErrorHandler.
-        /// ManagePanelVisiblity starts and stops all three.
+        /// ManagePanelVisibility starts and stops all three.
         /// </summary>
         private Timer addinSpeedLogTimer;
         private Timer checkServerConnection;
-        private Timer ribonPressedLogTimer;
+        private Timer ribbonPressedLogTimer;
         /// <summary>
         /// Document text that startParagsIndex currently describes. SetParagsIndex removes and
         /// inserts each diff piece here, so after a full ManageParagIdxes run it equals the text
@@ -367,7 +367,7 @@ namespace Belvenix.Panels
                     var result = LoadErrorsDataFromXMLPart(curDoc);
                     if (!string.IsNullOrEmpty(result.Prev_Doc))
                     {
-                        if (SingletonGlobal.DicsTaskPane[uniquePanelId].IsErrorCachReliable)
+                        if (SingletonGlobal.DicsTaskPane[uniquePanelId].IsErrorCacheReliable)
                         {
                             Prev_doc = result.Prev_Doc;
                             // The visible count is suppressed while the cached errors are added
@@ -704,13 +704,13 @@ namespace Belvenix.Panels
         /// The timers must already exist. MainPanel_Loaded arranges this by creating them before it
         /// calls SetProcessingState(true).
         /// </summary>
-        private void ManagePanelVisiblity(bool isVisible)
+        private void ManagePanelVisibility(bool isVisible)
         {
             if (isVisible)
             {
                 StartupRedirect();
                 lvErrors.UpdateLayout();
-                ribonPressedLogTimer.Start();
+                ribbonPressedLogTimer.Start();
                 checkServerConnection.Start();
                 addinSpeedLogTimer.Start();
                 // Unsubscribing below with a new delegate instance works because delegates compare
@@ -726,7 +726,7 @@ namespace Belvenix.Panels
             }
             else
             {
-                ribonPressedLogTimer.Stop();
+                ribbonPressedLogTimer.Stop();
                 checkServerConnection.Stop();
                 addinSpeedLogTimer.Stop();
                 BelvenixAddin.Application.WindowSelectionChangeEvent -= new NetOffice.WordApi.Application_WindowSelectionChangeEventHandler(WordApplication_WindowSelectionChangeEvent);
@@ -1123,7 +1123,7 @@ namespace Belvenix.Panels
         /// <summary>
         /// Turns background processing on or off. On starts the detection and paragraph-index
         /// threads and turns off Word's own proofing marks and revision display. Off cancels both
-        /// threads' tokens and restores Word's settings. Either way ManagePanelVisiblity then
+        /// threads' tokens and restores Word's settings. Either way ManagePanelVisibility then
         /// starts or stops the timers, the selection handler and the highlight overlay.
         /// </summary>
         public void SetProcessingState(bool isActive)
@@ -1144,7 +1144,7 @@ namespace Belvenix.Panels
                     RestoreWordFeatures();
                 }
 
-                ManagePanelVisiblity(isActive);
+                ManagePanelVisibility(isActive);
             }
             catch (System.Exception ex)
             {
@@ -1317,11 +1317,11 @@ namespace Belvenix.Panels
                 checkServerConnection.Tick += CheckServerConnection_Tick;
                 checkServerConnection.Enabled = false;
 
-                ribonPressedLogTimer = new System.Windows.Forms.Timer();
-                ribonPressedLogTimer.Interval = 1000 * 90; //90 Seconds
-                ribonPressedLogTimer.Tick += RibonPressedLogTimer_Tick;
-                ribonPressedLogTimer.Enabled = true;
-                ribonPressedLogTimer.Start();
+                ribbonPressedLogTimer = new System.Windows.Forms.Timer();
+                ribbonPressedLogTimer.Interval = 1000 * 90; //90 Seconds
+                ribbonPressedLogTimer.Tick += RibbonPressedLogTimer_Tick;
+                ribbonPressedLogTimer.Enabled = true;
+                ribbonPressedLogTimer.Start();
 
                 addinSpeedLogTimer = new System.Windows.Forms.Timer();
                 addinSpeedLogTimer.Interval = 1000 * 60; //60 Seconds
@@ -1330,7 +1330,7 @@ namespace Belvenix.Panels
                 addinSpeedLogTimer.Start();
 
                 // The timers must exist before this call, because SetProcessingState(true) starts
-                // them through ManagePanelVisiblity.
+                // them through ManagePanelVisibility.
                 if (!isProcessingStarted)
                     SetProcessingState(true);
 
@@ -1573,11 +1573,11 @@ namespace Belvenix.Panels
         /// timer at entry and starting it in finally makes the next 90 seconds count from the end
         /// of this tick.
         /// </summary>
-        private void RibonPressedLogTimer_Tick(object sender, EventArgs e)
+        private void RibbonPressedLogTimer_Tick(object sender, EventArgs e)
         {
             try
             {
-                ribonPressedLogTimer.Stop();
+                ribbonPressedLogTimer.Stop();
                 List<object> labels = [];
                 List<object> values = [];
                 bool hasValue = false;
@@ -1594,7 +1594,7 @@ namespace Belvenix.Panels
             }
             catch (Exception ex)
             {
-                ServiceAddInReporter.Instance.makeLog("MainPanel:RibonPressedLogTimer_Tick", ex, "", "", false);
+                ServiceAddInReporter.Instance.makeLog("MainPanel:RibbonPressedLogTimer_Tick", ex, "", "", false);
             }
             finally
             {
@@ -1603,7 +1603,7 @@ namespace Belvenix.Panels
                     var key = BelvenixAddin.RibbonCount.Keys.ElementAt(i);
                     BelvenixAddin.RibbonCount[key] = 0;
                 }
-                ribonPressedLogTimer.Start();
+                ribbonPressedLogTimer.Start();
             }
         }
         /// <summary>
@@ -2211,7 +2211,7 @@ namespace Belvenix.Panels
         public int CorrectError(ErrorViewModel errInit, bool bAll, bool bExpand = true, string curText = null, List<int> paragsStart = null)
         {
             int replaceCount = 0;
-            List<FavoriteLogModel> batchLoggs = [];
+            List<FavoriteLogModel> batchLogs = [];
             try
             {
                 // Correction type used in the logs: ALL for bulk, CLK for a click, PRE during
@@ -2252,7 +2252,7 @@ namespace Belvenix.Panels
                                     break;
                                 }
                                 tempErrList[i].Model.Replace = errInit.Model.Replace;
-                                if (DoCorrection(tempErrList[i], curCorrectnessType, null, null, batchLoggs)) replaceCount++;
+                                if (DoCorrection(tempErrList[i], curCorrectnessType, null, null, batchLogs)) replaceCount++;
                             }
                             IsInCorrectAll = false;
                         }
@@ -2268,11 +2268,11 @@ namespace Belvenix.Panels
                     }
                     ur.EndCustomRecord();
                     SendCorrectionLog(errInit, errInit.Model.Replace, curCorrectnessType);
-                    if (batchLoggs.Count > 0)
+                    if (batchLogs.Count > 0)
                     {
                         // The favorite-suggestion entries collected for the batch are sent in one
                         // background call.
-                        Task.Run(async () => { UserReaction.LogFavoriteSuggestions(batchLoggs); });
+                        Task.Run(async () => { UserReaction.LogFavoriteSuggestions(batchLogs); });
                     }
                 }
                 else
@@ -3675,7 +3675,7 @@ namespace Belvenix.Panels
         }
         /// <summary>
         /// Finds the text box and error label by name in the nearest parent Grid's name scope.
-        /// Blank input shows the label; otherwise SubmitUserSugestion runs the correction for the
+        /// Blank input shows the label; otherwise SubmitUserSuggestion runs the correction for the
         /// selected error.
         /// </summary>
         private void BtnUserSuggestion_Click(object sender, RoutedEventArgs e)
@@ -3702,7 +3702,7 @@ namespace Belvenix.Panels
                     else
                     {
                         // ارسال متن ورودی
-                        SubmitUserSugestion();
+                        SubmitUserSuggestion();
                     }
                 }
             }
@@ -3731,7 +3731,7 @@ namespace Belvenix.Panels
         /// <summary>
         /// Corrects the selected error, or all of its repeats when its correct-all flag is set.
         /// </summary>
-        private void SubmitUserSugestion()
+        private void SubmitUserSuggestion()
         {
             try
             {
@@ -3741,7 +3741,7 @@ namespace Belvenix.Panels
             }
             catch (Exception ex)
             {
-                ServiceAddInReporter.Instance.makeLog("MainPanel:SubmitUserSugestion", ex, "", "", false);
+                ServiceAddInReporter.Instance.makeLog("MainPanel:SubmitUserSuggestion", ex, "", "", false);
             }
         }
         /// <summary>

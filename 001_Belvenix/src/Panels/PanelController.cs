@@ -379,7 +379,7 @@ namespace Belvenix.Panels
                 return;
             string docID = (SingletonGlobal.DicsTaskPane[uniquePanelId].ActiveDocID).ToString();
             bool result = await SingletonGlobal.Instance.IsErrorCacheReliable(savedDate, docID);
-            SingletonGlobal.DicsTaskPane[uniquePanelId].IsErrorCachReliable = result;
+            SingletonGlobal.DicsTaskPane[uniquePanelId].IsErrorCacheReliable = result;
         }
         public string GetLastErrorCacheSavedDate()
         {

@@ -66,12 +66,12 @@ namespace Belvenix.Singleton
                         {
                             port = Convert.ToInt32(localSettings["port"]);
                         }
-                        UriBuilder newomain = new UriBuilder(localSettings["base"], localSettings["ip"], port);
+                        UriBuilder newDomain = new UriBuilder(localSettings["base"], localSettings["ip"], port);
                         if (!localSettings.ContainsKey("port"))
                         {
-                            newomain.Port = -1;
+                            newDomain.Port = -1;
                         }
-                        this.BaseAddress = newomain.Uri;
+                        this.BaseAddress = newDomain.Uri;
                     }
                     if (localSettings.ContainsKey("pdUser"))
                     {
@@ -102,11 +102,11 @@ namespace Belvenix.Singleton
 
             ServicePointManager.ServerCertificateValidationCallback =
                 new RemoteCertificateValidationCallback((sender, cert, chain, sslErrors) => {
-                    return ValidateServerCertficate(sender, cert, chain, sslErrors);
+                    return ValidateServerCertificate(sender, cert, chain, sslErrors);
                 });
             ServicePointManager.DefaultConnectionLimit = 50; //This limit is for each Url
         }
-        static bool ValidateServerCertficate(object sender,
+        static bool ValidateServerCertificate(object sender,
                                       X509Certificate cert,
                                       X509Chain chain,
                                       SslPolicyErrors sslPolicyErrors)

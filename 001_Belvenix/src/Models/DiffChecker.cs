@@ -21,6 +21,7 @@ namespace Belvenix.Models
     using System.Windows;
     using NetOffice.WordApi;
     using NetOffice.WordApi.Enums;
+    using DiffMatchPatch;
     using Belvenix.Panels;
     using Belvenix.Services;
     using Belvenix.Singleton;
@@ -157,12 +158,12 @@ namespace Belvenix.Models
                             // Total inserted plus deleted characters still pending, used as the
                             // denominator of progress.
                             long totalInThisCall = diffs
-                                                    .Where(d => d.operation != Operations.EQUAL)
+                                                    .Where(d => d.operation != Operation.EQUAL)
                                                     .Sum(d => d.text.Length);
 
                             int diffIndex = 0;
                             long processedInThisCall = 0;
-                            if (diffs.Any(x => x.operation != Operations.EQUAL))
+                            if (diffs.Any(x => x.operation != Operation.EQUAL))
                             {
                                 mainPanel.ParagIdxChanged = true;
                                 if (!startProcess)
@@ -181,7 +182,7 @@ namespace Belvenix.Models
                                     // Length of the unchanged prefix, which is where the first
                                     // change begins in the live text; it later becomes the
                                     // position up to which this pass checked.
-                                    int scrollIndex = diffs[0].operation == Operations.EQUAL ? diffs[0].text.Length : 0;
+                                    int scrollIndex = diffs[0].operation == Operation.EQUAL ? diffs[0].text.Length : 0;
 
                                     // Entries use live-text coordinates. diffIndex advances over
                                     // equal and inserted text but not over deleted text, because
@@ -191,9 +192,9 @@ namespace Belvenix.Models
                                     {
                                         // A DELETE followed by an INSERT becomes one replacement
                                         // entry at a single position and consumes both diffs.
-                                        if (diffs[i].operation == Operations.DELETE)
+                                        if (diffs[i].operation == Operation.DELETE)
                                         {
-                                            if (i + 1 < diffs.Count && diffs[i + 1].operation == Operations.INSERT)
+                                            if (i + 1 < diffs.Count && diffs[i + 1].operation == Operation.INSERT)
                                             {
                                                 string text = TruncateToMaxLength(diffs[i + 1].text);
                                                 diffListToServer.Add(new DiffInfo(text, diffIndex, diffs[i].text));
@@ -212,7 +213,7 @@ namespace Belvenix.Models
                                                 diffListToServer.Add(new DiffInfo("", diffIndex, diffs[i].text));
                                             }
                                         }
-                                        else if (diffs[i].operation == Operations.INSERT)
+                                        else if (diffs[i].operation == Operation.INSERT)
                                         {
                                             string text = TruncateToMaxLength(diffs[i].text);
                                             diffListToServer.Add(new DiffInfo(text, diffIndex, ""));
@@ -370,10 +371,10 @@ namespace Belvenix.Models
                     List<Diff> diffs2 = compareText2.diff_main(mainPanel.oldPrevDoc, current);
                     for (int i = 0; i < diffs2.Count; i++)
                     {
-                        if (diffs2[i].operation == Operations.DELETE)
+                        if (diffs2[i].operation == Operation.DELETE)
                         {
 
-                            if (i + 1 < diffs2.Count() && diffs2[i + 1].operation == Operations.INSERT)
+                            if (i + 1 < diffs2.Count() && diffs2[i + 1].operation == Operation.INSERT)
                             {
                                 int insertLength = diffs2[i + 1].text.Length;
                                 // A replacement removes dismissed errors that overlap the deleted
@@ -388,7 +389,7 @@ namespace Belvenix.Models
                                 ManageDismissedErrors(indexStart, 0, diffs2[i].text.Length);
                             }
                         }
-                        else if (diffs2[i].operation == Operations.INSERT)
+                        else if (diffs2[i].operation == Operation.INSERT)
                         {
                             int insertLength = diffs2[i].text.Length;
                             ManageDismissedErrors(indexStart, insertLength, 0);
@@ -536,7 +537,7 @@ namespace Belvenix.Models
                 var currentDiff = diffs[i];
 
                 // If currentDiff is EQUAL
-                if (currentDiff.operation == Operations.EQUAL)
+                if (currentDiff.operation == Operation.EQUAL)
                 {
                     if (hasChange)
                     {
@@ -544,7 +545,7 @@ namespace Belvenix.Models
                         {
                             equalTextLength += currentDiff.text.Length;
                             //Equal blocks between two Del/Ins
-                            if (i < diffs.Count - 1 && diffs[i + 1].operation != Operations.EQUAL)
+                            if (i < diffs.Count - 1 && diffs[i + 1].operation != Operation.EQUAL)
                             {
                                 buffer.Add(currentDiff);
                                 continue;
@@ -581,7 +582,7 @@ namespace Belvenix.Models
                 {
                     hasChange = true;
                     buffer.Add(currentDiff);
-                    if (currentDiff.operation == Operations.INSERT)
+                    if (currentDiff.operation == Operation.INSERT)
                         equalTextLength += currentDiff.text.Length;
                 }
             }
@@ -607,9 +608,9 @@ namespace Belvenix.Models
 
             foreach (var diff in buffer)
             {
-                if (diff.operation == Operations.DELETE)
+                if (diff.operation == Operation.DELETE)
                     deleted.Append(diff.text);
-                else if (diff.operation == Operations.INSERT)
+                else if (diff.operation == Operation.INSERT)
                     inserted.Append(diff.text);
                 else
                 {
@@ -619,8 +620,8 @@ namespace Belvenix.Models
             }
 
             var result = new List<Diff>();
-            if (deleted.Length > 0) result.Add(new Diff(Operations.DELETE, deleted.ToString()));
-            if (inserted.Length > 0) result.Add(new Diff(Operations.INSERT, inserted.ToString()));
+            if (deleted.Length > 0) result.Add(new Diff(Operation.DELETE, deleted.ToString()));
+            if (inserted.Length > 0) result.Add(new Diff(Operation.INSERT, inserted.ToString()));
 
             return result;
         }

@@ -14,6 +14,7 @@ using NetOffice.WordApi.Enums;
 using Newtonsoft.Json;
 using Belvenix.Classes;
 using Belvenix.GraphicEngine;
+using DiffMatchPatch;
 using Belvenix.Models;
 using Belvenix.Services;
 using Belvenix.Singleton;
@@ -1083,11 +1084,11 @@ namespace Belvenix.Panels
                         // DELETE "b" with INSERT "X" sent together at 1, and diffIndex becomes 2.
                         for (int i = 0; i < diffs.Count & result; i++)
                         {
-                            if (diffs[i].operation == Operations.DELETE)
+                            if (diffs[i].operation == Operation.DELETE)
                             {
                                 // A delete directly followed by an insert is sent as one
                                 // replacement, and the insert is skipped by i++.
-                                if (i + 1 < diffs.Count && diffs[i + 1].operation == Operations.INSERT)
+                                if (i + 1 < diffs.Count && diffs[i + 1].operation == Operation.INSERT)
                                 {
                                     result = await SetParagsIndex(diffIndex, diffs[i + 1].text, diffs[i].text);
                                     diffIndex += diffs[i + 1].text.Length;
@@ -1100,7 +1101,7 @@ namespace Belvenix.Panels
                             }
                             else
                             {
-                                if (diffs[i].operation == Operations.INSERT)
+                                if (diffs[i].operation == Operation.INSERT)
                                 {
                                     result = await SetParagsIndex(diffIndex, diffs[i].text, "");
                                 }

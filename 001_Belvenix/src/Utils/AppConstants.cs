@@ -16,7 +16,6 @@ namespace Belvenix.Utils
     public enum ErrorType { [System.ComponentModel.Description("املایی")] Emlayi, [System.ComponentModel.Description("نویسه‌ای")] Nevise, [System.ComponentModel.Description("نشانه‌گذاری")] Neshane, [System.ComponentModel.Description("ویرایشی")] Edit, [System.ComponentModel.Description("اعداد")] NUM, [System.ComponentModel.Description("مصوب")] MSVB }
     public enum PaneState { Clean, Connecting, ProcessingStart, ProcessingEnd, ReplaceAllStart, ReplaceAllEnd, ShowErrors, ShowDismissed, HideDismissed }
     public enum CorrectionType { Underline, Highlight }
-    public enum Operations { DELETE, INSERT, EQUAL }
     
     /// <summary>
     /// The Description strings, not the member names, give each log kind's text name.

@@ -66,11 +66,11 @@ namespace Belvenix
                 bool temp = document.Saved;
                 try
                 {
-                    foreach (var ff in document.Variables)
+                    foreach (var variable in document.Variables)
                     {
-                        if (ff.Name == UniqueDocIdVarName)
+                        if (variable.Name == UniqueDocIdVarName)
                         {
-                            ff.Value = uniqueId;
+                            variable.Value = uniqueId;
                             // Returning here still runs the finally block, so the Saved flag is
                             // restored on this path too.
                             return;

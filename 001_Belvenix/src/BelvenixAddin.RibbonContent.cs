@@ -51,7 +51,7 @@ namespace Belvenix
         public string GetLabel(IRibbonControl control)
         {
             // Stays null unless TryGetDocumentUniqueId writes it through its out parameter.
-            string creator = default;
+            string uniquePanelId = default;
 
             try
             {
@@ -73,14 +73,14 @@ namespace Belvenix
                    return SetActivateBtnState(null)["label"];
                 }
 
-                // The return value is not checked; creator is passed on exactly as the out
+                // The return value is not checked; uniquePanelId is passed on exactly as the out
                 // parameter left it.
-                TryGetDocumentUniqueId(selection.Document, out creator);
+                TryGetDocumentUniqueId(selection.Document, out uniquePanelId);
                 // Only these two ids take their text from the activation state; any other control
                 // bound to this callback gets the fixed placeholder.
                 if (control.Id == "HomeTabButton" || control.Id == "ActivateBtn")
                 {
-                    return SetActivateBtnState(creator)["label"];
+                    return SetActivateBtnState(uniquePanelId)["label"];
                 }
                 return "(Missing Label)";
 
@@ -101,7 +101,7 @@ namespace Belvenix
         /// <returns>String instance.</returns>
         public string GetScreentip(IRibbonControl control)
         {
-            string creator = default;
+            string uniquePanelId = default;
 
             try
             {
@@ -118,12 +118,12 @@ namespace Belvenix
                     return "";
                 }
 
-                TryGetDocumentUniqueId(selection.Document, out creator);
+                TryGetDocumentUniqueId(selection.Document, out uniquePanelId);
                 if (control.Id == "HomeTabButton" || control.Id == "ActivateBtn")
                 {
                     // The key is passed exactly as written, and its capitalisation differs from
                     // the "label" key used by GetLabel.
-                    return SetActivateBtnState(creator)["Screentip"];
+                    return SetActivateBtnState(uniquePanelId)["Screentip"];
                 }
                 return "(Missing Screentip)";
 
@@ -143,7 +143,7 @@ namespace Belvenix
         /// <returns>String instance.</returns>
         public string GetSupertip(IRibbonControl control)
         {
-            string creator = default;
+            string uniquePanelId = default;
 
             try
             {
@@ -160,12 +160,12 @@ namespace Belvenix
                     return "";
                 }
 
-                TryGetDocumentUniqueId(selection.Document, out creator);
+                TryGetDocumentUniqueId(selection.Document, out uniquePanelId);
                 if (control.Id == "HomeTabButton" || control.Id == "ActivateBtn")
                 {
                     // Reads the "Supertip" key of the same state object used for the label and
                     // screentip, so all three texts follow the same document id.
-                    return SetActivateBtnState(creator)["Supertip"];
+                    return SetActivateBtnState(uniquePanelId)["Supertip"];
                 }
                 return "(Missing Supertip)";
 
@@ -262,7 +262,7 @@ namespace Belvenix
         /// <returns>stdole.IPictureDisp instance (see http://msdn.microsoft.com/en-us/library/office/aa338228(v=office.14).aspx ).</returns>
         public IPictureDisp GetImageIcon(IRibbonControl control)
         {
-            string creator = default;
+            string uniquePanelId = default;
 
             try
             {
@@ -282,11 +282,11 @@ namespace Belvenix
                     return GetImage(SetActivateBtnState(null)["image"]);
                 }
 
-                TryGetDocumentUniqueId(selection.Document, out creator);
+                TryGetDocumentUniqueId(selection.Document, out uniquePanelId);
 
                 // Unlike the text callbacks, the control id is not checked here, so every control
                 // bound to this callback shows the activation-state icon.
-                return GetImage(SetActivateBtnState(creator)["image"]);
+                return GetImage(SetActivateBtnState(uniquePanelId)["image"]);
 
             }
             catch (System.Exception proxyEx)

@@ -8,12 +8,12 @@ namespace Belvenix.Models
 {
     public static class CreateLog
     {
-        public static void CreateLog_pak(string v1, string message)
+        public static void CreateLog_pak(string fileName, string message)
         {
 
             try
             {
-                v1 = "E:\\Temp\\" + v1;
+                fileName = "E:\\Temp\\" + fileName;
             }
             catch (Exception)
             {

@@ -262,7 +262,7 @@ namespace Belvenix.Models
                                         }
                                     }
 
-                                    Stopwatch wat = Stopwatch.StartNew();
+                                    Stopwatch watch = Stopwatch.StartNew();
 
                                     // Marks how far the live text has been checked; after a failed
                                     // batch this is only the unchanged prefix.
@@ -434,7 +434,7 @@ namespace Belvenix.Models
         private void UpdateInvolverErrors(string text)
         {
 
-            Stopwatch wat = Stopwatch.StartNew();
+            Stopwatch watch = Stopwatch.StartNew();
 
             var relevantCodes = new HashSet<string> { "PUC49", "PUC50" };
 

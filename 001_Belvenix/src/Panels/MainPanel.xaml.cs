@@ -3191,14 +3191,14 @@ namespace Belvenix.Panels
                     }
 
                     Range maybeE = null;
-                    int rect = leftStart;
+                    int bottomXPoint = leftStart;
                     // Mirror of the top search, probing rows from the bottom upward until a point
                     // lands in main text and keeping the larger Start of the two edge probes.
                     while ((maybeE == null || maybeE.StoryType != WdStoryType.wdMainTextStory) && bottom > visibleRange.Top)
                     {
                         if (maybeE != null)
                             DisposeRange(maybeE);
-                        maybeE = (activeWindow.RangeFromPoint(rect, bottom) as Range);
+                        maybeE = (activeWindow.RangeFromPoint(bottomXPoint, bottom) as Range);
                         if (maybeE.StoryType == WdStoryType.wdMainTextStory)
                         {
                             leftRange = (activeWindow.RangeFromPoint(rightStart, bottom) as Range);
@@ -3208,10 +3208,10 @@ namespace Belvenix.Panels
                                 maybeE = leftRange.Duplicate;
                             }
                         }
-                        rect -= 300;
-                        if (rect < 0)
+                        bottomXPoint -= 300;
+                        if (bottomXPoint < 0)
                         {
-                            rect = leftStart;
+                            bottomXPoint = leftStart;
                             bottom -= 30;
                         }
                     }

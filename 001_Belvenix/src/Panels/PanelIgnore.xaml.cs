@@ -102,7 +102,7 @@ namespace Belvenix.Panels
         /// True when zero or one item is checked in the active tab; with 2 checked it is false,
         /// which disables every row's edit button through the XAML binding.
         /// </summary>
-        public bool Enabled { get => SelectedItems > 1 ? false : true; }
+        public bool Enabled { get => SelectedItems <= 1; }
 
         private int _activeTab = 0;
 
@@ -347,7 +347,7 @@ namespace Belvenix.Panels
                             id = item.id,
                             IsChecked = item.IsChecked,
                             word = item.word,
-                            IsInAllDocs = item.documents.Any(x => x == "0") ? true : false,
+                            IsInAllDocs = item.documents.Any(x => x == "0"),
                             show_at_wordList = item.show_at_wordList,
                             ignore_word = item.ignore_word
                         });

@@ -85,12 +85,12 @@ namespace Belvenix.Panels
         private void UpdateReadNotification()
         {
             Properties.Settings.Default.Notification = "";
-            string sss = "";
+            string readIds = "";
             // Every entry gets a trailing comma; the single entry "7,5," is stored as "7,5,,",
             // which the constructor's split turns back into separate IDs.
             for (int i = 0; i < readNotifs.Count; i++)
-                sss += readNotifs[i] + ",";
-            Properties.Settings.Default.Notification = sss;
+                readIds += readNotifs[i] + ",";
+            Properties.Settings.Default.Notification = readIds;
             Properties.Settings.Default.Save();
         }
         private async Task GatherData()

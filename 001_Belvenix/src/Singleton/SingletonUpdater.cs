@@ -179,15 +179,15 @@ namespace Belvenix.Singleton
                     string cb = BelvenixAddin.CodeBase;
 
                     var uri = new Uri(cb);
-                    string lcbd = Path.GetDirectoryName(uri.LocalPath);
+                    string updateFolder = Path.GetDirectoryName(uri.LocalPath);
                     var appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                    lcbd = Directory.GetParent(lcbd).FullName;
-                    lcbd = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\PELRATRO\\BelvenixPlus\\Update";
-                    if (!Directory.Exists(lcbd))
-                        Directory.CreateDirectory(lcbd);
-                    string[] exeFiles = Directory.GetFiles(lcbd, "*.exe");
+                    updateFolder = Directory.GetParent(updateFolder).FullName;
+                    updateFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\PELRATRO\\BelvenixPlus\\Update";
+                    if (!Directory.Exists(updateFolder))
+                        Directory.CreateDirectory(updateFolder);
+                    string[] exeFiles = Directory.GetFiles(updateFolder, "*.exe");
                     //Delete all update setup
-                    string[] zipFiles = Directory.GetFiles(lcbd, "*.zip");
+                    string[] zipFiles = Directory.GetFiles(updateFolder, "*.zip");
 
                     foreach (var f in exeFiles)
                     {
@@ -215,12 +215,11 @@ namespace Belvenix.Singleton
                     var version = await GetVersionInfo();
                     if (version != null)
                     {
-                        var localFilesAddress = lcbd;
                         var parts2 = newVersionLink.Split('/');
 
                         exeName = "belvenix_" + version.Version_no + ".exe";
-                        localAddressDownload = localFilesAddress + "\\" + parts2[parts2.Length - 1];
-                        localAddressUnzip = localFilesAddress + "\\";
+                        localAddressDownload = updateFolder + "\\" + parts2[parts2.Length - 1];
+                        localAddressUnzip = updateFolder + "\\";
                         newVersionLink = newVersionLink.Replace(".exe", ".zip");
                         localAddressDownload = localAddressDownload.Replace(".exe", ".zip");
                         webClient.DownloadFileAsync(new Uri(newVersionLink), localAddressDownload);

@@ -118,7 +118,7 @@ namespace Belvenix.Windows
                     List<string> strDocID = new List<string>();
                     List<string> strprevDocID = new List<string>();
 
-                    bool changeIgnoreDomain = IW.IsInAllDocs == tempIW.IsInAllDocs ? false : true;
+                    bool changeIgnoreDomain = IW.IsInAllDocs != tempIW.IsInAllDocs;
 
                     // No Change
                     if (changeIgnoreDomain == false && IW.word == tempIW.word)

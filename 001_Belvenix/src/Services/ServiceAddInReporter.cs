@@ -62,16 +62,8 @@ namespace Belvenix.Services
                 // taking the part after the last backslash, so archive names always use the
                 // logged-in account.
                 userName = WindowsIdentity.GetCurrent().Name.Split('\\').Last();
-                Assembly exe = Assembly.GetExecutingAssembly();
-                string codeBase = exe.CodeBase;
-                Uri uri = new Uri(codeBase);
-                string path = Path.GetDirectoryName(uri.LocalPath);
-                // The same base folder that makeLog writes under.
-                if (BelvenixAddin.LogErrorAddress != "")
-                {
-                    path = BelvenixAddin.LogErrorAddress;
-                }
-                string addressLog = path + Settings.Default.logLocalAddress;
+                // The same folder that makeLog writes to.
+                string addressLog = LogFolder();
 
                 DirectoryInfo d = new DirectoryInfo(addressLog);
                 bool isNotEmptyFlag = false;
@@ -93,7 +85,7 @@ namespace Belvenix.Services
                     {
                         // Hidden files are not compressed, but they still reach the delete step
                         // below.
-                        if ((File.GetAttributes(file.FullName) & FileAttributes.Hidden) != FileAttributes.Hidden & file.Extension != ".gz")
+                        if ((File.GetAttributes(file.FullName) & FileAttributes.Hidden) != FileAttributes.Hidden)
                             using (FileStream zippedFile = File.Create(addressLog + resFileName))
                                 using (GZipStream zipStream = new GZipStream(zippedFile, CompressionMode.Compress))
                                     fileToCompress.CopyTo(zipStream);
@@ -123,6 +115,24 @@ namespace Belvenix.Services
         }
 
         /// <summary>
+        /// The folder the logs are written to: logLocalAddress under the assembly's folder, or
+        /// under LogErrorAddress when that is set. logLocalAddress is joined by plain
+        /// concatenation, so it must carry its own separators.
+        /// </summary>
+        private static string LogFolder()
+        {
+            Assembly exe = Assembly.GetExecutingAssembly();
+            string codeBase = exe.CodeBase;
+            Uri uri = new Uri(codeBase);
+            string path = Path.GetDirectoryName(uri.LocalPath);
+            if (BelvenixAddin.LogErrorAddress != "")
+            {
+                path = BelvenixAddin.LogErrorAddress;
+            }
+            return path + Settings.Default.logLocalAddress;
+        }
+
+        /// <summary>
         /// When logging is off and forceLog is false, returns true without doing anything.
         /// Otherwise it builds one text entry, writes it locally if LogLocal is set, and always
         /// passes it to SubmitLog. It returns false only when an exception escapes.
@@ -134,23 +144,12 @@ namespace Belvenix.Services
                 if (!forceLog && !BelvenixAddin.FlagIsOnSendLog)
                     return true;
 
-                string addressLog = Settings.Default.logLocalAddress;
-                Assembly exe = Assembly.GetExecutingAssembly();
-                string codeBase = exe.CodeBase;
-                Uri uri = new Uri(codeBase);
-                string path = Path.GetDirectoryName(uri.LocalPath);
-                // A non-empty LogErrorAddress replaces the assembly's folder as the base.
-                // logLocalAddress is joined by plain concatenation, so it must carry its own
-                // separators.
-                if (BelvenixAddin.LogErrorAddress != "")
-                {
-                    path = BelvenixAddin.LogErrorAddress;
-                }
-                if (!Directory.Exists(path + addressLog))
-                    Directory.CreateDirectory(path + addressLog);
+                string addressLog = LogFolder();
+                if (!Directory.Exists(addressLog))
+                    Directory.CreateDirectory(addressLog);
 
                 // One file per local calendar day, named yyyyMMdd.txt.
-                string logFilename = path + addressLog + DateTime.Now.ToString("yyyyMMdd") + ".txt";
+                string logFilename = addressLog + DateTime.Now.ToString("yyyyMMdd") + ".txt";
                 var logFileContent = DateTime.Now.ToString("yyyy/MM/dd-HH:mm:ss:fff") + "---LO---" + errorAddress;
 
                 if (ex != null)
